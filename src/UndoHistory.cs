@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+
+namespace App
+{
+	public class UndoHistory
+	{
+		public UndoHistory( int maxSteps )
+		{
+			capacity = maxSteps;
+			steps = new LinkedList< Step >();
+			spans = new LinkedList< Span >();
+		}
+
+		// 履歴をすべて捨てる。
+		public void Reset()
+		{
+			steps.Clear();
+			spans.Clear();
+		}
+	
+		// 新しい手順を登録
+		public void Push( int x, int y, int z )
+		{
+			Step step = new Step();
+			step.X = x;
+			step.Y = y;
+			step.Z = z;
+			steps.AddLast( step );
+
+			// Trims whole groups from the front once the step count reaches capacity, but always
+			// keeps the newest group, so the history can still grow past capacity.
+			while ( steps.Count >= capacity && spans.Count > 1 )
+			{
+				Span oldest = spans.First.Value;
+				LinkedListNode< Step > Item = steps.First;
+				// Drops every step up to the oldest group's end; a group never closed by EndGroup
+				// has a null End, so this walk would run past the last step.
+				while ( Item.Value != oldest.End )
+				{
+					Item = Item.Next;
+					steps.RemoveFirst();
+				}
+				steps.RemoveFirst();
+				spans.RemoveFirst();
+			}
+		}
+
+		// 最新の手順を取得して削除
+		public bool Pop( out int x, out int y, out int z )
+		{
+			x = 0;
+			y = 0;
+			// A Z of -1 with a false return marks an empty history.
+			z = -1;
+			if ( steps.First == null ) return false;
+
+			Step Sampling = steps.Last.Value;
+			steps.RemoveLast();
+			z = Sampling.Z;
+			x = Sampling.X;
+			y = Sampling.Y;
+
+			return true;
+		}	
+
+		// グループの開始を記録
+		public void BeginGroup()
+		{
+			Span span = new Span();
+			// The group starts at the step already on top, so at least one Push must come before
+			// BeginGroup.
+			span.Start = steps.Last.Value;
+			span.End = null;
+			spans.AddLast( span );
+		}
+
+		// グループの終了を記録
+		public void EndGroup()
+		{
+			// Closes the newest group at the current top step; a call with no open group or no
+			// steps throws.
+			spans.Last.Value.End = steps.Last.Value;
+		}
+
+		// 最後のグループを取り出す
+		public void TakeGroup( out LinkedList< Delta > Text, out LinkedList< int > values )
+		{
+			Text = new LinkedList< Delta >();
+			values = new LinkedList< int >();
+			if ( spans.First == null ) return;
+
+			Span Stock = spans.Last.Value;
+			spans.RemoveLast();			
+
+			LinkedListNode< Step > Item = steps.Last;
+			if ( Item == null ) return;
+			while ( Item != null )
+			{
+				if ( Item.Value == Stock.Start ) break;
+				Item = Item.Previous;
+			}
+			// The start step was trimmed away, so this group is dropped and the one before it is
+			// taken instead.
+			if ( Item == null )
+			{
+				TakeGroup( out Text, out values );
+				return;
+			}
+
+			// Collects from the group's start to the newest step, with the newest first in both
+			// lists, so undo runs in reverse order.
+			while ( Item != null )
+			{
+				Delta Name;
+				Name.X = Item.Value.X;
+				Name.Y = Item.Value.Y;
+				Text.AddFirst( Name );
+				values.AddFirst( Item.Value.Z );
+				Item = Item.Next;
+			}
+
+			int x, y, z;
+			// Pops one step per collected delta, which removes exactly the steps just returned.
+			foreach ( Delta delta in Text )
+			{
+				Pop( out x, out y, out z );
+			}
+		}
+
+		private class Step
+		{
+			public Step()
+			{
+
+			}
+			public int X;
+			public int Y;
+			public int Z;
+		}
+
+		private class Span
+		{
+			public Span()
+			{
+
+			}
+			public Step Start;
+			public Step End;
+		}
+
+		public struct Delta
+		{
+			public int X;
+			public int Y;
+		}
+
+		private LinkedList< Step > steps;
+		private LinkedList< Span > spans;
+		private int capacity = 250000;
+	}
+}
