@@ -398,7 +398,6 @@ namespace App
 				gridTexture.Dispose();
 				gridTexture = null;
 				GC.Collect();
-				GC.WaitForFullGCComplete();
 			}
 			int width = (int)(canvasWidth * zoomX);
 			int height = (int)(canvasHeight * zoomY);
@@ -2318,6 +2317,8 @@ namespace App
 
 		private void New128x64Click(object sender, EventArgs e)
 		{
+			if (busy) return;
+			if (!ConfirmDiscardChanges()) return;
 			TryResizeCanvas(128, 64);
 		}
 

@@ -269,14 +269,14 @@ namespace App
                 ImageOps.CopyOpaquePixels(source_data, data_src, this.preview.Width, this.preview.Height, target.Width, target.Height, offsetX, offsetY, this.selection.X, this.selection.Y, this.selection.Width, this.selection.Height, history);
                 ImageOps.CopyOpaquePixels(dest_data, data_src, this.preview.Width, this.preview.Height, target.Width, target.Height, offsetX, offsetY, this.selection.X, this.selection.Y, this.selection.Width, this.selection.Height, history);
                 ImageOps.UnlockBitmap(bitmap, dest_data);
-                ImageOps.UnlockBitmap(target, source_data);
-                ImageOps.UnlockBitmap(this.preview, data_src);
+                ImageOps.UnlockBitmap(target, data_src);
+                ImageOps.UnlockBitmap(this.preview, source_data);
             }
             else
             {
                 ImageOps.BlendRegion(source_data, data_src, this.preview.Width, this.preview.Height, target.Width, target.Height, offsetX, offsetY, this.selection.X, this.selection.Y, this.selection.Width, this.selection.Height, history);
-                ImageOps.UnlockBitmap(target, source_data);
-                ImageOps.UnlockBitmap(this.preview, data_src);
+                ImageOps.UnlockBitmap(target, data_src);
+                ImageOps.UnlockBitmap(this.preview, source_data);
             }
             // After a commit nothing is captured, so drawing and transforms stop until the next
             // capture.

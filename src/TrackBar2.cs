@@ -67,14 +67,12 @@ namespace App
                 this.horizontalTexture.Dispose();
                 this.horizontalTexture = null;
                 GC.Collect();
-                GC.WaitForFullGCComplete();
             }
             if (this.verticalTexture != null)
             {
                 this.verticalTexture.Dispose();
                 this.verticalTexture = null;
                 GC.Collect();
-                GC.WaitForFullGCComplete();
             }
             // The texture is as long as the image on screen: width times zoom, by 12 pixels.
             int textureWidth = (int)((double)width * zoomX);

@@ -22,5 +22,12 @@ namespace App.Tests
             Type keyHandler = typeof(RegistryKey).Assembly.GetType("Microsoft.Win32.KeyHandler");
             keyHandler.GetField("user_store", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Path.Combine(Home, ".mono/registry"));
         }
+
+        /// <summary>
+        /// Runs the static constructor before anything reads the registry.
+        /// </summary>
+        public static void Touch()
+        {
+        }
     }
 }
