@@ -15,12 +15,36 @@ namespace App.Tests
 
         public readonly MainForm Form;
 
+        private readonly Timer watchdog = new Timer();
+
+        private bool failed;
+
         public Editor()
         {
             TestEnvironment.Touch();
             MainForm.canvasWidth = MainForm.canvasHeight = 64;
             MainForm.zoomX = MainForm.zoomY = 3d;
             Form = new MainForm();
+            // An unexpected error ends in the recovery save and its message box; the watchdog
+            // closes that box, so the test fails instead of waiting for a user.
+            watchdog.Interval = 100;
+            watchdog.Tick += delegate
+            {
+                if (Get<string>("fileName").EndsWith(Localization.StringTable.DecodedString43()))
+                {
+                    failed = true;
+                    foreach (System.Windows.Forms.Form form in Application.OpenForms)
+                    {
+                        MethodInfo ok = form.GetType().GetMethod("OkClick", Members);
+                        if (form.Modal && ok != null)
+                        {
+                            ok.Invoke(form, new object[] { null, EventArgs.Empty });
+                            return;
+                        }
+                    }
+                }
+            };
+            watchdog.Start();
         }
 
         public static SpriteStrip Document
@@ -134,6 +158,11 @@ namespace App.Tests
 
         public void Dispose()
         {
+            watchdog.Dispose();
+            if (failed)
+            {
+                throw new InvalidOperationException("the editor hit an unexpected error and made its recovery save");
+            }
             Set("modified", false);
             Overlay.Dispose();
             Form.Dispose();
