@@ -291,12 +291,13 @@ namespace App
         }
         /// <summary>
         /// Reads the colour of a band from row 8, the first row below the marker strip, at the left
-        /// edge of that band.
+        /// edge of that band. The edge is rounded up, the first x that RenderPalette maps to the
+        /// band: width 469 and column 2 give 30.
         /// </summary>
         public System.Drawing.Color SampleColor(System.Drawing.Bitmap bitmap, int column)
         {
             BitmapData data = ImageOps.LockBitsSafe(bitmap, ImageLockMode.ReadOnly);
-            int argb = ImageOps.ReadPixelFromData(column * bitmap.Width / colorCount, 8, bitmap.Width, bitmap.Height, data);
+            int argb = ImageOps.ReadPixelFromData((column * bitmap.Width + colorCount - 1) / colorCount, 8, bitmap.Width, bitmap.Height, data);
             ImageOps.UnlockBitmap(bitmap, data);
             return System.Drawing.Color.FromArgb(argb);
         }
