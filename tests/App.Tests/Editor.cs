@@ -156,6 +156,14 @@ namespace App.Tests
             get { return Get<OverlayForm>("overlay"); }
         }
 
+        /// <summary>
+        /// For the test of the recovery save itself.
+        /// </summary>
+        public void ExpectRecoverySave()
+        {
+            watchdog.Stop();
+        }
+
         public void Dispose()
         {
             watchdog.Dispose();

@@ -10,7 +10,7 @@ namespace App.Tests
 {
     /// <summary>
     /// Keeps the tests' registry and files apart from the user's: Mono keeps the registry under
-    /// the home folder, and the tests point it at a folder of their own.
+    /// the home folder, and the tests point it and the application-data folder at their own.
     /// </summary>
     public static class TestEnvironment
     {
@@ -19,6 +19,8 @@ namespace App.Tests
         static TestEnvironment()
         {
             Directory.CreateDirectory(Home);
+            // The recovery save goes to the application-data folder.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
             Type keyHandler = typeof(RegistryKey).Assembly.GetType("Microsoft.Win32.KeyHandler");
             keyHandler.GetField("user_store", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Path.Combine(Home, ".mono/registry"));
         }
