@@ -56,7 +56,12 @@ namespace App.Tests
                     Fields.Call(form, "okButton_Click", null, System.EventArgs.Empty);
                 });
                 editor.Key(Keys.C);
-                Assert.Equal(Color.FromArgb(200, 10, 20, 255).ToArgb(), editor.Palette.GetColor(5).ToArgb());
+                // libgdiplus keeps translucent pixels premultiplied, so a channel may come back one off.
+                Color typed = editor.Palette.GetColor(5);
+                Assert.Equal(200, typed.A);
+                Assert.InRange(typed.R, 9, 11);
+                Assert.InRange(typed.G, 19, 21);
+                Assert.InRange(typed.B, 254, 255);
 
                 Dialogs.With<ColorPickerForm>(form =>
                 {
