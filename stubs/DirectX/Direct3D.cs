@@ -155,6 +155,7 @@ namespace Microsoft.DirectX.Direct3D
         private int[] pixels;
         private GCHandle pin;
         private Bitmap view;
+        private bool stale;
 
         public Texture(Device device, int width, int height, int numLevels, Usage usage, Format format, Pool pool)
         {
@@ -177,19 +178,34 @@ namespace Microsoft.DirectX.Direct3D
                 Marshal.Copy(data.Scan0 + y * data.Stride, pixels, y * Width, Width);
             }
             image.UnlockBits(data);
+            stale = true;
         }
 
         public int Width { get; private set; }
 
         public int Height { get; private set; }
 
+        /// <summary>
+        /// The bitmap over the pixels, made anew after each lock: libgdiplus keeps its own copy of
+        /// a bitmap's pixels for drawing, so writes through a lock would not show otherwise.
+        /// </summary>
         internal Bitmap View
         {
-            get { return view; }
+            get
+            {
+                if (stale && view != null)
+                {
+                    view.Dispose();
+                    view = new Bitmap(Width, Height, Width * 4, PixelFormat.Format32bppArgb, pin.AddrOfPinnedObject());
+                    stale = false;
+                }
+                return view;
+            }
         }
 
         public GraphicsStream LockRectangle(int level, LockFlags flags)
         {
+            stale = true;
             return new GraphicsStream(pin.AddrOfPinnedObject());
         }
 
