@@ -136,11 +136,6 @@ namespace App.Tests
             Mouse("MainForm_MouseUp", button, last.X, last.Y);
         }
 
-        public void Tool(string toolClick)
-        {
-            Click(toolClick);
-        }
-
         public PaletteEditor Palette
         {
             get { return Get<PaletteEditor>("palette"); }

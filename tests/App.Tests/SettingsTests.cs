@@ -6,7 +6,7 @@ namespace App.Tests
 {
     public class SettingsTests
     {
-        private static RegistryKey Store(bool writable)
+        private static RegistryKey Store()
         {
             return Registry.CurrentUser.CreateSubKey("Software\\" + Localization.StringTable.DecodedString48());
         }
@@ -78,7 +78,7 @@ namespace App.Tests
             Assert.False(settings.IsEnabled());
             Assert.Equal(250000, settings.GetSampleLimit());
             Assert.Equal("", settings.GetLicenseKey());
-            using (RegistryKey key = Store(false))
+            using (RegistryKey key = Store())
             {
                 Assert.Equal(80, key.GetValue(Localization.StringTable.DecodedString314()));
                 Assert.Equal(250000, key.GetValue(Localization.StringTable.DecodedString317()));
@@ -95,7 +95,7 @@ namespace App.Tests
             Assert.False(settings.IsLicenseValid());
             string name = Localization.StringTable.DecodedString318();
             string code = Localization.StringTable.DecodedString319();
-            using (RegistryKey key = Store(true))
+            using (RegistryKey key = Store())
             {
                 Assert.False(settings.IsLicenseValid());
                 key.SetValue(name, "");
