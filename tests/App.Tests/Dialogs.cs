@@ -39,16 +39,21 @@ namespace App.Tests
         /// </summary>
         public static void Press(string button)
         {
-            When(form =>
+            When(form => PressOn(form, button));
+        }
+
+        /// <summary>
+        /// Presses the button if the form is a message box; false when it is not.
+        /// </summary>
+        public static bool PressOn(Form form, string button)
+        {
+            MethodInfo click = form.GetType().GetMethod(button + "Click", Members);
+            if (click == null || !form.GetType().Name.Contains("MessageBox"))
             {
-                MethodInfo click = form.GetType().GetMethod(button + "Click", Members);
-                if (click == null || !form.GetType().Name.Contains("MessageBox"))
-                {
-                    return false;
-                }
-                click.Invoke(form, new object[] { null, EventArgs.Empty });
-                return true;
-            });
+                return false;
+            }
+            click.Invoke(form, new object[] { null, EventArgs.Empty });
+            return true;
         }
 
         /// <summary>

@@ -35,10 +35,8 @@ namespace App.Tests
                     failed = true;
                     foreach (System.Windows.Forms.Form form in Application.OpenForms)
                     {
-                        MethodInfo ok = form.GetType().GetMethod("OkClick", Members);
-                        if (form.Modal && ok != null)
+                        if (form.Modal && Dialogs.PressOn(form, "Ok"))
                         {
-                            ok.Invoke(form, new object[] { null, EventArgs.Empty });
                             return;
                         }
                     }
