@@ -110,10 +110,10 @@ namespace App
 
 		private void okButton_Click(object sender, EventArgs e)
 		{
-			// OK reads the whole strip image back into the palette; Cancel only hides the form, so
+			// OK reads the whole strip image back into the palette; Cancel only closes the form, so
 			// no edits are applied.
 			palette.ReadPaletteFromBitmap((Bitmap)paletteStrip.Image);
-			this.Hide();
+			this.Close();
 		}
 
 		private void hueSatPicture_MouseUp(object sender, MouseEventArgs e)
@@ -127,7 +127,7 @@ namespace App
 
 		private void cancelButton_Click(object sender, EventArgs e)
 		{
-			this.Hide();
+			this.Close();
 		}
 
 		/// <summary>

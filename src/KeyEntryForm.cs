@@ -55,7 +55,7 @@ namespace App
                 _m_main.TryResizeCanvas((int)f_width, (int)f_height);
 
                 // exit 
-                Hide();
+                Close();
             }
             else
             {

@@ -2684,9 +2684,10 @@ namespace App
 				}
 			} catch (Exception ex) {
 				MessageBox.Show(StringTable.DecodedString104() + ex.Message);
-			}
-			if (wasActive) {
-				ResumeUi();
+			} finally {
+				if (wasActive) {
+					ResumeUi();
+				}
 			}
 		}
 
@@ -2753,7 +2754,7 @@ namespace App
 									y += canvasHeight * scale;
 								}
 							}
-							sheet.Save(dialog.FileName);
+							sheet.Save(dialog.FileName, ImageFormat.Bmp);
 						} else if (dialog.FileName.EndsWith(StringTable.DecodedString99())) {
 							GifEncoder encoder = new GifEncoder();
 							encoder.Start(dialog.FileName);
@@ -2810,9 +2811,10 @@ namespace App
 				}
 			} catch (Exception ex) {
 				MessageBox.Show(StringTable.DecodedString107() + ex.Message);
-			}
-			if (wasActive) {
-				ResumeUi();
+			} finally {
+				if (wasActive) {
+					ResumeUi();
+				}
 			}
 		}
 

@@ -1,13 +1,17 @@
 // Stand-in for Managed DirectX (Microsoft.DirectX and Microsoft.DirectX.Direct3D), which is a
 // renderer and is not rebuilt here. It holds only the members the program calls and draws with
 // System.Drawing: a texture keeps 32-bit ARGB pixels, rows packed, at a fixed address; a sprite
-// draws parts of textures onto the device's back buffer; Present puts the back buffer on the
-// control the device was made for. Render states are kept and otherwise have no effect.
+// draws parts of textures onto the device's back buffer; Present waits for the next 1/60 s
+// boundary, as a present at the default interval waits for the vertical blank, then puts the back
+// buffer on the control the device was made for. Render states are kept and otherwise have no
+// effect.
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace Microsoft.DirectX
@@ -113,6 +117,13 @@ namespace Microsoft.DirectX.Direct3D
 
         public void Present()
         {
+            long interval = Stopwatch.Frequency / 60;
+            long boundary = (Stopwatch.GetTimestamp() / interval + 1) * interval;
+            long wait;
+            while ((wait = boundary - Stopwatch.GetTimestamp()) > 0)
+            {
+                Thread.Sleep((int)(wait * 1000 / Stopwatch.Frequency));
+            }
             if (backBuffer == null || target.IsDisposed || !target.IsHandleCreated)
             {
                 return;

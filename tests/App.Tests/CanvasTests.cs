@@ -27,6 +27,7 @@ namespace App.Tests
         {
             using (Editor editor = new Editor())
             {
+                editor.Form.Show();
                 Dialogs.With<KeyEntryForm>(form =>
                 {
                     Fields.Set(form, "textBox1", "40");
@@ -36,6 +37,7 @@ namespace App.Tests
                 editor.Click("NewCustomClick");
                 Assert.Equal(40, Editor.Frame.Width);
                 Assert.Equal(24, Editor.Frame.Height);
+                Assert.True(editor.Form.Enabled);
             }
         }
 

@@ -46,6 +46,7 @@ namespace App.Tests
         {
             using (Editor editor = new Editor())
             {
+                editor.Form.Show();
                 ClickSlot(editor, 5);
                 Dialogs.With<ColorPickerForm>(form =>
                 {
@@ -62,6 +63,7 @@ namespace App.Tests
                 Assert.InRange(typed.R, 9, 11);
                 Assert.InRange(typed.G, 19, 21);
                 Assert.InRange(typed.B, 254, 255);
+                Assert.True(editor.Form.Enabled);
 
                 Dialogs.With<ColorPickerForm>(form =>
                 {
@@ -83,6 +85,7 @@ namespace App.Tests
                     Fields.Call(form, "okButton_Click", null, System.EventArgs.Empty);
                 });
                 ClickSlot(editor, 5, MouseButtons.Right);
+                Assert.True(editor.Form.Enabled);
                 Assert.Equal(Color.FromArgb(255, 127, 127).ToArgb(), editor.Palette.GetColor(2).ToArgb());
                 Assert.Equal(Color.FromArgb(0, 127, 0).ToArgb(), editor.Palette.GetColor(5).ToArgb());
             }

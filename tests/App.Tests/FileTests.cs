@@ -84,6 +84,7 @@ namespace App.Tests
                 Open(editor, path);
                 Assert.Equal(shown + 2, Dialogs.Shown);
                 Assert.Equal(Red, Editor.Pixel(1, 1));
+                Assert.True(editor.Overlay.Visible);
             }
         }
 
@@ -154,7 +155,9 @@ namespace App.Tests
                     Assert.Equal(Blue, sheet.GetPixel(65, 1).ToArgb());
                 }
                 editor.Form.imageSettings.SetThreads(1);
-                using (Bitmap sheet = new Bitmap(Export(editor, "sheet.bmp")))
+                string bmp = Export(editor, "sheet.bmp");
+                Assert.Equal("BM", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(bmp), 0, 2));
+                using (Bitmap sheet = new Bitmap(bmp))
                 {
                     Assert.Equal(new Size(64, 32), sheet.Size);
                     Assert.Equal(Red, sheet.GetPixel(1, 1).ToArgb());
