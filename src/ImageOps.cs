@@ -135,8 +135,8 @@ namespace App
         #endregion
         #region Lock Bitmap
         /// <summary>
-        /// Returns null instead of throwing when the bitmap is already locked. Callers here use the
-        /// result without checking it.
+        /// Locks the whole bitmap in its own format. A bitmap that is already locked gives the
+        /// lock's own error, since callers here use the result without checking it.
         /// </summary>
         public static BitmapData LockBitsSafe(Bitmap bitmap, System.Drawing.Imaging.ImageLockMode flags)
         {
@@ -149,7 +149,7 @@ namespace App
             }
             catch (InvalidOperationException)
             {
-                return null;
+                throw;
             }
             return retval;
         }
@@ -199,27 +199,27 @@ namespace App
                 }
                 ptr = ptr + stride;
             }
-            // Skips the interior rows so that ptr reaches the last row; the two rows already
-            // counted are the top and bottom.
-            while (rows-- > 2)
+            // Skips the interior rows so that ptr reaches the last row, which is painted when the
+            // box has more than one row.
+            while (rows-- > 1)
             {
                 ptr = ptr + stride;
             }
-            if (rows-- > 0)
+            if (rows-- >= 0)
             {
                 for (int* it = ptr; it < ptr + width; it++)
                 {
                     *it = color;
                 }
             }
-            // The second pass restarts at the top and paints the side columns. It also repaints
-            // the top row's end pixels and stops before the bottom row.
-            ptr = (int*)pixels.ToPointer();
+            // The second pass starts on the second row and paints the side columns of the rows
+            // between the top and the bottom.
+            ptr = (int*)pixels.ToPointer() + stride;
             rows = box.Height;
             while (rows-- > 2)
             {
                 *ptr = color;
-                *(ptr + stride - 1) = color;
+                *(ptr + width - 1) = color;
                 ptr = ptr + stride;
             }
         }
@@ -348,7 +348,6 @@ namespace App
             // pixels are drawn.
             int max_Width = (int)(width * scaleX);
             int max_Height = (int)(height * scaleY);
-            const int borderdistance = 1;
             Texture t = new Texture(device, max_Width, max_Height, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
             IntPtr pixelData = t.LockRectangle(0, LockFlags.None).InternalDataPointer;
             for (int x = centerWidth; x < width + centerWidth; x++)
@@ -358,13 +357,13 @@ namespace App
                     System.Drawing.Rectangle rect = LayoutHelper.ComputeRectangle(x, y, centerWidth, centerHeight, scaleX, scaleY, shearX, shearY);
                     if (rect.Width + rect.X > max_Width)
                     {
-                        // Shrinks a rectangle that runs past the right edge so that it ends one
-                        // pixel inside the bound.
-                        rect.Width -= rect.Width + rect.X - max_Width - borderdistance;
+                        // Shrinks a rectangle that runs past the right edge so that it ends at
+                        // the bound.
+                        rect.Width -= rect.Width + rect.X - max_Width;
                     }
                     if (rect.Height + rect.Y > max_Height)
                     {
-                        rect.Height -= rect.Height + rect.Y - max_Height - borderdistance;
+                        rect.Height -= rect.Height + rect.Y - max_Height;
                     }
                     if (x < width && y < height && rect.X >= 0 && rect.Y >= 0 && rect.X + rect.Width <= max_Width && rect.Y + rect.Height <= max_Height)
                     {
@@ -467,7 +466,7 @@ namespace App
         public static unsafe void ReadBitmapPixels(System.IO.BinaryReader file, Bitmap bmp)
         {
             BitmapData data = ImageOps.LockBitsSafe(bmp, ImageLockMode.ReadWrite);
-            unsafe
+            try
             {
                 uint* ptr = (uint*)(data.Scan0.ToPointer());
                 int width = bmp.Width;
@@ -481,7 +480,10 @@ namespace App
                     ptr += bmp.Width;
                 }
             }
-            ImageOps.UnlockBitmap(bmp, data);
+            finally
+            {
+                ImageOps.UnlockBitmap(bmp, data);
+            }
         }
         /// <summary>
         /// Copies the whole source into retval at (x_offset, y_offset) without clipping. The caller
@@ -529,7 +531,7 @@ namespace App
         }
         public static unsafe void ReplaceColor(Bitmap bmp, int filterColor, int newColor)
         {
-            BitmapData data = LockBitsSafe(bmp, ImageLockMode.WriteOnly);
+            BitmapData data = LockBitsSafe(bmp, ImageLockMode.ReadWrite);
             uint* begin;
             begin = (uint*)data.Scan0.ToPointer();
             int finish = (bmp.Width * bmp.Height);

@@ -1077,6 +1077,7 @@ namespace App
 					return;
 				}
 				Image image = Clipboard.GetImage();
+				if (image == null) return;
 				// The pasted image is cut to the canvas size. Only opaque pixels are copied, and
 				// the frame's undo history is passed along.
 				Bitmap pasted = (Bitmap)document.ExtractSubImageKeyed(image, new Rectangle(0, 0, canvasWidth, canvasHeight));

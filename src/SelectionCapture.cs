@@ -43,13 +43,14 @@ namespace App
         public Image ApplyColorKey(Image source, Rectangle area, Color keyColor)
         {
             Image image = new Bitmap(area.Width, area.Height);
-            Graphics graphics = Graphics.FromImage(image);
-            ImageAttributes imageAttributes = new ImageAttributes();
-            Color transparentColor = keyColor;
-            Color transparentColor2 = keyColor;
-            imageAttributes.SetColorKey(transparentColor, transparentColor2);
-            graphics.DrawImage(source, new Rectangle(0, 0, area.Width, area.Height), area.X, area.Y, area.Width, area.Height, GraphicsUnit.Pixel, imageAttributes);
-            graphics.Dispose();
+            using (Graphics graphics = Graphics.FromImage(image))
+            using (ImageAttributes imageAttributes = new ImageAttributes())
+            {
+                Color transparentColor = keyColor;
+                Color transparentColor2 = keyColor;
+                imageAttributes.SetColorKey(transparentColor, transparentColor2);
+                graphics.DrawImage(source, new Rectangle(0, 0, area.Width, area.Height), area.X, area.Y, area.Width, area.Height, GraphicsUnit.Pixel, imageAttributes);
+            }
             return image;
         }
 
@@ -60,13 +61,14 @@ namespace App
         public Image CropImage(Image source, Rectangle area)
         {
             Image image = new Bitmap(area.Width, area.Height);
-            Graphics graphics = Graphics.FromImage(image);
-            ImageAttributes imageAttributes = new ImageAttributes();
-            Color transparentColor = ((Bitmap)source).GetPixel(0, 0);
-            Color transparentColor2 = ((Bitmap)source).GetPixel(0, 0);
-            imageAttributes.SetColorKey(transparentColor, transparentColor2);
-            graphics.DrawImage(source, new Rectangle(0, 0, area.Width, area.Height), area.X, area.Y, area.Width, area.Height, GraphicsUnit.Pixel, imageAttributes);
-            graphics.Dispose();
+            using (Graphics graphics = Graphics.FromImage(image))
+            using (ImageAttributes imageAttributes = new ImageAttributes())
+            {
+                Color transparentColor = ((Bitmap)source).GetPixel(0, 0);
+                Color transparentColor2 = ((Bitmap)source).GetPixel(0, 0);
+                imageAttributes.SetColorKey(transparentColor, transparentColor2);
+                graphics.DrawImage(source, new Rectangle(0, 0, area.Width, area.Height), area.X, area.Y, area.Width, area.Height, GraphicsUnit.Pixel, imageAttributes);
+            }
             return image;
         }
 
@@ -89,6 +91,10 @@ namespace App
             {
                 return;
             }
+            if (this.capture != null)
+            {
+                this.capture.Dispose();
+            }
             this.capture = new Bitmap(this.selection.Width, this.selection.Height);
             BitmapData dest_data = ImageOps.LockBitsSafe(this.capture, ImageLockMode.WriteOnly);
             BitmapData source_data = ImageOps.LockBitsSafe(source, ImageLockMode.ReadOnly);
@@ -97,7 +103,9 @@ namespace App
             ImageOps.UnlockBitmap(this.capture, dest_data);
             // Keying happens after the raw copy, so pixels of keyColor become transparent in
             // capture.
-            this.capture = (Bitmap)this.ApplyColorKey(this.capture, new Rectangle(0, 0, this.selection.Width, this.selection.Height), keyColor);
+            Bitmap raw = this.capture;
+            this.capture = (Bitmap)this.ApplyColorKey(raw, new Rectangle(0, 0, this.selection.Width, this.selection.Height), keyColor);
+            raw.Dispose();
             this.captured = true;
             // The preview must be rebuilt before the texture, since BuildTexture reads it.
             this.RebuildPreview(keyColor);
@@ -138,7 +146,9 @@ namespace App
             }
             ImageOps.UnlockBitmap(source, source_data);
             ImageOps.UnlockBitmap(this.capture, dest_data);
-            this.capture = (Bitmap)this.ApplyColorKey(this.capture, new Rectangle(0, 0, this.selection.Width, this.selection.Height), keyColor);
+            Bitmap raw = this.capture;
+            this.capture = (Bitmap)this.ApplyColorKey(raw, new Rectangle(0, 0, this.selection.Width, this.selection.Height), keyColor);
+            raw.Dispose();
             this.captured = true;
             this.RebuildPreview(keyColor);
             this.BuildTexture(zoomX, zoomY, device, keyColor, scaleX, scaleY, viewX, viewY, viewWidth, viewHeight, borderColor);
@@ -169,13 +179,14 @@ namespace App
         {
             if (this.preview == null || this.preview.Width != this.capture.Width || this.capture.Height != this.preview.Height)
             {
-                this.preview = new Bitmap(this.capture.Width, this.capture.Height);
-                this.preview = (Bitmap)this.ApplyColorKey(this.preview, new Rectangle(0, 0, this.preview.Width, this.preview.Height), keyColor);
+                this.ReplacePreview(new Bitmap(this.capture.Width, this.capture.Height), keyColor);
                 ImageOps.CopyHorizontalMirror(this.capture, this.preview);
             }
             else
             {
-                this.preview = ImageOps.MirrorHorizontal(this.preview);
+                Bitmap old = this.preview;
+                this.preview = ImageOps.MirrorHorizontal(old);
+                old.Dispose();
             }
             this.BuildTexture(zoomX, zoomY, device, keyColor, scaleX, scaleY, viewX, viewY, viewWidth, viewHeight, borderColor);
         }
@@ -184,13 +195,14 @@ namespace App
         {
             if (this.preview == null || this.preview.Width != this.capture.Width || this.capture.Height != this.preview.Height)
             {
-                this.preview = new Bitmap(this.capture.Width, this.capture.Height);
-                this.preview = (Bitmap)this.ApplyColorKey(this.preview, new Rectangle(0, 0, this.preview.Width, this.preview.Height), keyColor);
+                this.ReplacePreview(new Bitmap(this.capture.Width, this.capture.Height), keyColor);
                 ImageOps.CopyVerticalFlip(this.capture, this.preview);
             }
             else
             {
-                this.preview = ImageOps.FlipVertical(this.preview);
+                Bitmap old = this.preview;
+                this.preview = ImageOps.FlipVertical(old);
+                old.Dispose();
             }
             this.BuildTexture(zoomX, zoomY, device, keyColor, scaleX, scaleY, viewX, viewY, viewWidth, viewHeight, borderColor);
         }
@@ -203,15 +215,28 @@ namespace App
         {
             if (this.preview == null || this.preview.Width != this.capture.Width || this.capture.Height != this.preview.Height)
             {
-                this.preview = new Bitmap(this.capture.Width, this.capture.Height);
-                this.preview = (Bitmap)this.ApplyColorKey(this.preview, new Rectangle(0, 0, this.preview.Width, this.preview.Height), keyColor);
+                this.ReplacePreview(new Bitmap(this.capture.Width, this.capture.Height), keyColor);
             }
             else
             {
                 ImageOps.FillBitmap(this.preview, 0);
-                this.preview = (Bitmap)this.ApplyColorKey(this.preview, new Rectangle(0, 0, this.preview.Width, this.preview.Height), keyColor);
+                this.ReplacePreview(this.preview, keyColor);
             }
             ImageOps.RotateImage(this.capture, this.preview, this.opacity);
+        }
+
+        /// <summary>
+        /// The keyed copy of source becomes the preview; source and the old preview are disposed.
+        /// </summary>
+        private void ReplacePreview(Bitmap source, Color keyColor)
+        {
+            Bitmap old = this.preview;
+            this.preview = (Bitmap)this.ApplyColorKey(source, new Rectangle(0, 0, source.Width, source.Height), keyColor);
+            source.Dispose();
+            if (old != null && old != source)
+            {
+                old.Dispose();
+            }
         }
 
         public void ToggleInverted()
@@ -271,6 +296,7 @@ namespace App
                 ImageOps.UnlockBitmap(bitmap, dest_data);
                 ImageOps.UnlockBitmap(target, data_src);
                 ImageOps.UnlockBitmap(this.preview, source_data);
+                bitmap.Dispose();
             }
             else
             {
@@ -344,6 +370,8 @@ namespace App
             Bitmap bitmap = new Bitmap(this.preview);
             bitmap.SetPixel(0, 0, keyColor);
             Image dataObject = this.CropImage(bitmap, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
+            bitmap.Dispose();
+            // The clipboard keeps dataObject and hands it out when another program asks for it.
             Clipboard.SetImage(dataObject);
         }
 
@@ -354,6 +382,7 @@ namespace App
         public void PasteFromClipboard(int fillColor, Microsoft.DirectX.Direct3D.Device device, double zoomX, double zoomY, Color keyColor, double scaleX, double scaleY, int viewX, int viewY, int viewWidth, int viewHeight, Color borderColor)
         {
             Image image = Clipboard.GetImage();
+            if (image == null) return;
             Bitmap bitmap = (Bitmap)this.CropImage(image, new Rectangle(0, 0, image.Width, image.Height));
             int width = (bitmap.Width < this.selection.Width) ? bitmap.Width : this.selection.Width;
             int height = (bitmap.Height < this.selection.Height) ? bitmap.Height : this.selection.Height;

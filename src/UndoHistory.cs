@@ -34,14 +34,15 @@ namespace App
 			{
 				Span oldest = spans.First.Value;
 				LinkedListNode< Step > Item = steps.First;
-				// Drops every step up to the oldest group's end; a group never closed by EndGroup
-				// has a null End, so this walk would run past the last step.
+				// Drops every step up to the oldest group's end, and the end itself unless the next
+				// group starts on it; a group never closed by EndGroup has a null End, so this walk
+				// would run past the last step.
 				while ( Item.Value != oldest.End )
 				{
 					Item = Item.Next;
 					steps.RemoveFirst();
 				}
-				steps.RemoveFirst();
+				if ( spans.First.Next.Value.Start != oldest.End ) steps.RemoveFirst();
 				spans.RemoveFirst();
 			}
 		}
@@ -57,6 +58,10 @@ namespace App
 
 			Step Sampling = steps.Last.Value;
 			steps.RemoveLast();
+			// A group whose start is taken is gone, and one whose end is taken now ends one step
+			// earlier, so every group's ends stay in the list.
+			while ( spans.Last != null && spans.Last.Value.Start == Sampling ) spans.RemoveLast();
+			if ( spans.Last != null && spans.Last.Value.End == Sampling ) spans.Last.Value.End = steps.Last.Value;
 			z = Sampling.Z;
 			x = Sampling.X;
 			y = Sampling.Y;

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -100,6 +101,56 @@ namespace App.Tests
             Assert.Equal(6, deltas.Count);
             Assert.Equal(new Point(4, 3), new Point(deltas.First.Value.X, deltas.First.Value.Y));
             Assert.Contains(Color.Red.ToArgb(), colours);
+        }
+
+        [Fact]
+        public unsafe void OutlineKeepsToTheBoxInsideALongerRow()
+        {
+            int[] pixels = new int[8 * 5];
+            fixed (int* start = pixels)
+            {
+                ImageOps.FillRectangleRaw((System.IntPtr)start, 8, 5, new Rectangle(0, 0, 4, 4), 1);
+            }
+            string rows = "";
+            for (int i = 0; i < pixels.Length; i++)
+            {
+                rows += (i % 8 == 0 ? "|" : "") + pixels[i];
+            }
+            Assert.Equal("|11110000|10010000|10010000|11110000|00000000", rows);
+
+            fixed (int* start = pixels)
+            {
+                ImageOps.FillRectangleRaw((System.IntPtr)start, 8, 5, new Rectangle(0, 0, 3, 2), 2);
+            }
+            Assert.Equal(new[] { 2, 2, 2, 1, 0, 0, 0, 0, 2, 2, 2, 1 }, pixels.Take(12).ToArray());
+        }
+
+        [Fact]
+        public void ScaledTextureDrawsTheLastColumnThatRunsPastItsEdge()
+        {
+            Bitmap image = new Bitmap(3, 1);
+            image.SetPixel(2, 0, Color.Red);
+            System.Drawing.Imaging.BitmapData data = ImageOps.LockBitsSafe(image, System.Drawing.Imaging.ImageLockMode.ReadOnly);
+            Microsoft.DirectX.Direct3D.Texture texture = ImageOps.RenderRotatedTexture(PaletteTests.NewDevice(), data, 3, 1, 1.5, 1.0, 1.0, 1.0, 0, 0);
+            ImageOps.UnlockBitmap(image, data);
+            System.IntPtr pixels = ImageOps.LockTextureData(texture, System.Drawing.Imaging.ImageLockMode.ReadOnly);
+            Assert.Equal(Color.Red.ToArgb(), ImageOps.ReadPixelAt(3, 0, 4, 1, pixels));
+        }
+
+        [Fact]
+        public void LockAndReadFailuresGiveTheRealErrorAndLeaveNoLock()
+        {
+            Bitmap image = new Bitmap(2, 2);
+            System.Drawing.Imaging.BitmapData data = ImageOps.LockBitsSafe(image, System.Drawing.Imaging.ImageLockMode.ReadOnly);
+            Assert.Throws<System.InvalidOperationException>(() => ImageOps.LockBitsSafe(image, System.Drawing.Imaging.ImageLockMode.ReadOnly));
+            ImageOps.UnlockBitmap(image, data);
+
+            System.IO.BinaryReader shortFile = new System.IO.BinaryReader(new System.IO.MemoryStream(new byte[6]));
+            Assert.Throws<System.IO.EndOfStreamException>(() => ImageOps.ReadBitmapPixels(shortFile, image));
+            image.SetPixel(1, 1, Color.Red);
+            ImageOps.ReplaceColor(image, Color.Red.ToArgb(), Color.Blue.ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), image.GetPixel(1, 1).ToArgb());
+            Assert.Equal(0, image.GetPixel(1, 0).ToArgb());
         }
     }
 }

@@ -50,5 +50,34 @@ namespace App.Tests
             Assert.Equal(6, deltas.Count);
             Assert.Contains(Color.Red.ToArgb(), colours);
         }
+
+        [Fact]
+        public void RebuildsAndNewCapturesDisposeTheBitmapsTheyReplace()
+        {
+            Bitmap source = new Bitmap(16, 16);
+            SelectionCapture capture = Capture(source, 2, 2, 5, 5, null);
+            Bitmap captured = capture.capture;
+            Bitmap preview = capture.preview;
+            capture.ApplyZoom(0.5, 1, 1, PaletteTests.NewDevice(), Color.Magenta, 1, 1, 0, 0, 16, 16, Color.White);
+            Assert.True(Disposed(preview));
+            preview = capture.preview;
+            capture.RefreshPreview(1, 1, PaletteTests.NewDevice(), Color.Magenta, 1, 1, 0, 0, 16, 16, Color.White);
+            Assert.True(Disposed(preview));
+            capture.CaptureRegion(source, 0, 0, 3, 3, PaletteTests.NewDevice(), 1, 1, Color.Magenta, 1, 1, 0, 0, 16, 16, Color.White);
+            Assert.True(Disposed(captured));
+            Assert.False(Disposed(capture.preview));
+        }
+
+        private static bool Disposed(Image image)
+        {
+            try
+            {
+                return image.Width < 0;
+            }
+            catch (System.ArgumentException)
+            {
+                return true;
+            }
+        }
     }
 }

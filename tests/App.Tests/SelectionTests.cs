@@ -122,8 +122,8 @@ namespace App.Tests
         }
 
         /// <summary>
-        /// Mono's Windows Forms clipboard reports an image but hands none back, so only the copy
-        /// half of copy and paste can be seen here.
+        /// Mono's Windows Forms clipboard reports an image but hands none back, so the copy half
+        /// of copy and paste can be seen here, and a paste that finds no image changes nothing.
         /// </summary>
         [Fact]
         public void CopyPutsTheFrameOrTheSelectionOnTheClipboard()
@@ -139,6 +139,13 @@ namespace App.Tests
                 editor.Key(Keys.C);
                 editor.KeyUp(Keys.ControlKey);
                 Assert.True(Clipboard.ContainsImage());
+
+                editor.Key(Keys.ControlKey);
+                editor.Key(Keys.V);
+                editor.Key(Keys.Escape);
+                editor.Key(Keys.V);
+                editor.KeyUp(Keys.ControlKey);
+                Assert.Equal(0, Editor.Frame.GetPixel(11, 11).A);
             }
         }
 

@@ -85,5 +85,29 @@ namespace App.Tests
             int x, y, z;
             Assert.False(history.Pop(out x, out y, out z));
         }
+
+        [Fact]
+        public void TrimmingAtCapacityKeepsGroupsWhoseStepsWereShiftedOrUndone()
+        {
+            UndoHistory history = new UndoHistory(4);
+            history.Push(1, 0, 1);
+            history.BeginGroup();
+            history.Push(2, 0, 2);
+            history.EndGroup();
+            history.BeginGroup();
+            history.Push(3, 0, 3);
+            history.EndGroup();
+            history.Push(4, 0, 4);
+            int[] colours;
+            Assert.Equal(new[] { 4, 3, 2 }, Take(history, out colours).Select(d => d.X).ToArray());
+
+            history = new UndoHistory(6);
+            Group(history, 1, 2, 3);
+            int x, y, z;
+            history.Pop(out x, out y, out z);
+            Group(history, 4, 5, 6);
+            history.Push(7, 0, 7);
+            Assert.Equal(new[] { 7, 6, 5, 4 }, Take(history, out colours).Select(d => d.X).ToArray());
+        }
     }
 }
