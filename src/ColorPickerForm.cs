@@ -121,7 +121,8 @@ namespace App
 			int x, y;
 			x=e.Location.X;
 			y=e.Location.Y;
-			// Takes the color from the clicked pixel of the map.
+			// Takes the color from the clicked pixel of the map; a release outside it takes none.
+			if (x < 0 || y < 0 || x >= hueSatPicture.Image.Width || y >= hueSatPicture.Image.Height) return;
 			this.ShowColor(((Bitmap)hueSatPicture.Image).GetPixel(x, y), true, 0, 0, 0);
 		}
 
@@ -241,7 +242,7 @@ namespace App
 				bool outOfRange = false;
 				if (h > 359)
 				{
-					h = 369;
+					h = 359;
 					outOfRange = true;
 				}
 				if (s > 100)
@@ -272,7 +273,7 @@ namespace App
 				bool outOfRange = false;
 				if (h > 359)
 				{
-					h = 369;
+					h = 359;
 					outOfRange = true;
 				}
 				if (s > 100)
@@ -303,7 +304,7 @@ namespace App
 				bool outOfRange = false;
 				if (h > 359)
 				{
-					h = 369;
+					h = 359;
 					outOfRange = true;
 				}
 				if (s > 100)
@@ -349,7 +350,7 @@ namespace App
 				bool outOfRange = false;
 				if (h > 359)
 				{
-					h = 369;
+					h = 359;
 					outOfRange = true;
 				}
 				if (s > 100)

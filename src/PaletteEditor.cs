@@ -110,6 +110,8 @@ namespace App
             System.Drawing.Bitmap nextBitmap;
             nextBitmap = new System.Drawing.Bitmap(swatchWidth, swatchHeight);
             nextArrowTexture = new Microsoft.DirectX.Direct3D.Texture(targetDevice, nextBitmap, 0, Microsoft.DirectX.Direct3D.Pool.Managed);
+            previousBitmap.Dispose();
+            nextBitmap.Dispose();
             this.RebuildTextures();
         }
         /// <summary>
@@ -134,11 +136,17 @@ namespace App
             customColor = System.Drawing.Color.FromArgb(argb);
             System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(swatchWidth, swatchHeight);
             System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap);
-            graphics.FillRectangle(new System.Drawing.SolidBrush(customColor), new System.Drawing.Rectangle(0, 0, swatchWidth, swatchHeight));
+            System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(customColor);
+            graphics.FillRectangle(fill, new System.Drawing.Rectangle(0, 0, swatchWidth, swatchHeight));
             // The border is magenta shifted by 5 in each channel, (250, 5, 250), so a border
             // always differs from a magenta filler swatch.
             System.Drawing.Color borderColor = System.Drawing.Color.FromArgb(System.Drawing.Color.Magenta.R - 5, System.Drawing.Color.Magenta.G + 5, System.Drawing.Color.Magenta.B - 5);
-            graphics.DrawRectangle(new System.Drawing.Pen(new System.Drawing.SolidBrush(borderColor), 1F), new System.Drawing.Rectangle(0, 0, swatchWidth - 1, swatchHeight - 1));
+            System.Drawing.SolidBrush borderBrush = new System.Drawing.SolidBrush(borderColor);
+            System.Drawing.Pen border = new System.Drawing.Pen(borderBrush, 1F);
+            graphics.DrawRectangle(border, new System.Drawing.Rectangle(0, 0, swatchWidth - 1, swatchHeight - 1));
+            border.Dispose();
+            borderBrush.Dispose();
+            fill.Dispose();
             graphics.Dispose();
             customColorTexture = new Microsoft.DirectX.Direct3D.Texture(device, bitmap, 0, Microsoft.DirectX.Direct3D.Pool.Managed);
             bitmap.Dispose();
@@ -388,11 +396,18 @@ namespace App
             {
                 System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(swatchWidth, swatchHeight);
                 System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap);
-                graphics.FillRectangle(new System.Drawing.SolidBrush(color), new System.Drawing.Rectangle(0, 0, swatchWidth, swatchHeight));
+                System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(color);
+                graphics.FillRectangle(fill, new System.Drawing.Rectangle(0, 0, swatchWidth, swatchHeight));
                 System.Drawing.Color borderColor = System.Drawing.Color.FromArgb(System.Drawing.Color.Magenta.R - 5, System.Drawing.Color.Magenta.G + 5, System.Drawing.Color.Magenta.B - 5);
-                graphics.DrawRectangle(new System.Drawing.Pen(new System.Drawing.SolidBrush(borderColor), 1F), new System.Drawing.Rectangle(0, 0, swatchWidth - 1, swatchHeight - 1));
+                System.Drawing.SolidBrush borderBrush = new System.Drawing.SolidBrush(borderColor);
+                System.Drawing.Pen border = new System.Drawing.Pen(borderBrush, 1F);
+                graphics.DrawRectangle(border, new System.Drawing.Rectangle(0, 0, swatchWidth - 1, swatchHeight - 1));
+                border.Dispose();
+                borderBrush.Dispose();
+                fill.Dispose();
                 graphics.Dispose();
                 Microsoft.DirectX.Direct3D.Texture swatchTexture = new Microsoft.DirectX.Direct3D.Texture(device, bitmap, 0, Microsoft.DirectX.Direct3D.Pool.Managed);
+                bitmap.Dispose();
                 swatchTextures.Add(swatchTexture);
             }
             {
@@ -453,6 +468,7 @@ namespace App
                 index = 0;
             ColorPickerForm dialog = new ColorPickerForm(index, this);
             dialog.ShowDialog();
+            dialog.Dispose();
         }
         /// <summary>
         /// Returns true when every colour on the page is magenta, and also when paletteIndex is
@@ -545,6 +561,7 @@ namespace App
                         mainForm.ResumeUi();
                 }
                 this.RebuildTextures();
+                return true;
             }
             return false;
         }
@@ -586,9 +603,9 @@ namespace App
         }
         public void Load(System.IO.BinaryReader reader)
         {
-            // CurrentPalette is not reset here, so it has to stay below the loaded page count, and
-            // a count of zero leaves no page to draw.
+            // The loaded document starts on its first page; a count of zero leaves no page to draw.
             palettes.Clear();
+            CurrentPalette = 0;
             int count = reader.ReadInt32();
             this.SelectedSwatch = reader.ReadInt32();
             for (int i = 0; i < count; i++)

@@ -75,8 +75,11 @@ namespace App.Tests
                 editor.Click("PickColorClick");
                 Assert.Equal(Color.FromArgb(0, 127, 0).ToArgb(), editor.Palette.GetColor(5).ToArgb());
 
+                ColorPickerForm shown = null;
                 Dialogs.With<ColorPickerForm>(form =>
                 {
+                    shown = form;
+                    Fields.Call(form, "hueSatPicture_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, -4, 300, 0));
                     Fields.Call(form, "paletteStrip_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, 2 * 469 / 32 + 3, 30, 0));
                     Fields.Get<TrackBar>(form, "lightnessTrackBar").Value = 75;
                     Fields.Call(form, "lightnessTrackBar_Scroll", null, System.EventArgs.Empty);
@@ -84,8 +87,11 @@ namespace App.Tests
                     Assert.Equal(Color.Red, Fields.Get<TextBox>(form, "redTextBox").BackColor);
                     Fields.Call(form, "okButton_Click", null, System.EventArgs.Empty);
                 });
+                editor.Get<ToolStripStatusLabel>("colorLabel").Text = "";
                 ClickSlot(editor, 5, MouseButtons.Right);
                 Assert.True(editor.Form.Enabled);
+                Assert.True(shown.IsDisposed);
+                Assert.NotEqual("", editor.Get<ToolStripStatusLabel>("colorLabel").Text);
                 Assert.Equal(Color.FromArgb(255, 127, 127).ToArgb(), editor.Palette.GetColor(2).ToArgb());
                 Assert.Equal(Color.FromArgb(0, 127, 0).ToArgb(), editor.Palette.GetColor(5).ToArgb());
             }

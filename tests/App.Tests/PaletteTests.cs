@@ -67,6 +67,12 @@ namespace App.Tests
             loaded.CurrentPalette = 1;
             Assert.Equal(Color.Orange.ToArgb(), loaded.GetColor(0).ToArgb());
             Assert.Equal(Color.Magenta.ToArgb(), loaded.GetColor(1).ToArgb());
+
+            MemoryStream onePage = new MemoryStream();
+            NewPalette().Save(new BinaryWriter(onePage));
+            onePage.Position = 0;
+            loaded.Load(new BinaryReader(onePage));
+            Assert.Equal(0, loaded.CurrentPalette);
         }
 
         [Fact]
