@@ -213,13 +213,13 @@ namespace App
         
         private struct NativeMessage
         {
-            public int Hwnd;
+            public IntPtr Hwnd;
             
             public int Message;
             
-            public int WParam;
+            public IntPtr WParam;
             
-            public int LParam;
+            public IntPtr LParam;
             
             public int Time;
             

@@ -316,14 +316,18 @@ namespace App
             try
             {
                 // get key
-                RegistryKey c_key = Registry.CurrentUser.OpenSubKey(StringTable.DecodedString322(), false);
-                if (c_key == null) return -1;
-                c_key = c_key.OpenSubKey(StringTable.DecodedString48());
-                if (c_key == null) return -1;
+                using (RegistryKey c_parent = Registry.CurrentUser.OpenSubKey(StringTable.DecodedString322(), false))
+                {
+                    if (c_parent == null) return -1;
+                    using (RegistryKey c_key = c_parent.OpenSubKey(StringTable.DecodedString48()))
+                    {
+                        if (c_key == null) return -1;
 
-                // get value
-                int f_ret = (int)c_key.GetValue(c_value);
-                return f_ret;
+                        // get value
+                        int f_ret = (int)c_key.GetValue(c_value);
+                        return f_ret;
+                    }
+                }
             }
             catch (Exception)
             {
@@ -429,19 +433,23 @@ namespace App
             try
             {
                 // set key
-                RegistryKey c_key = Registry.CurrentUser.OpenSubKey(StringTable.DecodedString322(), true);
-                // Only the subkey is created; if the parent key is absent, nothing is written and
-                // the method returns false.
-                if (c_key == null) return false;
-                // CreateSubKey makes sure the subkey exists; its returned handle is unused and the
-                // key is reopened for writing.
-                c_key.CreateSubKey(StringTable.DecodedString48());
-                c_key = c_key.OpenSubKey(StringTable.DecodedString48(), true);
-                if (c_key == null) return false;
+                using (RegistryKey c_parent = Registry.CurrentUser.OpenSubKey(StringTable.DecodedString322(), true))
+                {
+                    // Only the subkey is created; if the parent key is absent, nothing is written
+                    // and the method returns false.
+                    if (c_parent == null) return false;
+                    // CreateSubKey makes sure the subkey exists; its returned handle is closed and
+                    // the key is reopened for writing.
+                    c_parent.CreateSubKey(StringTable.DecodedString48()).Close();
+                    using (RegistryKey c_key = c_parent.OpenSubKey(StringTable.DecodedString48(), true))
+                    {
+                        if (c_key == null) return false;
 
-                // set value
-                c_key.SetValue(c_value, c_data);
-                return true;
+                        // set value
+                        c_key.SetValue(c_value, c_data);
+                        return true;
+                    }
+                }
             }
             catch (Exception)
             {

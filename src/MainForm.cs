@@ -428,13 +428,13 @@ namespace App
 		private void HandleError(Exception e)
 		{
 			// On an unexpected error, the document is saved into the application data folder and
-			// the program exits, whether or not the save succeeds.
+			// the program exits, whether or not the save succeeds; the message tells which.
 			fileName = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 			fileName += StringTable.DecodedString43();
 			try
 			{
-				SaveDocument();
-				MessageBox.Show(StringTable.DecodedString44());
+				bool saved = SaveDocument();
+				MessageBox.Show(saved ? StringTable.DecodedString44() : StringTable.DecodedString45());
 				Application.Exit();
 			}
 			catch (Exception)
@@ -1644,7 +1644,8 @@ namespace App
 						point.Z = color;
 						AddStrokePoint(point);
 					}
-				} catch (Exception) {
+				} catch (Exception ex) {
+					HandleError(ex);
 				}
 			}
 		}
@@ -2516,28 +2517,31 @@ namespace App
 		{
 			FileStream stream = new FileStream(fileName, FileMode.Create);
 			BinaryWriter writer = new BinaryWriter(stream);
-			// The file begins with this fixed number. Opening reads it back as an unsigned 32-bit
-			// value and refuses the file unless it matches, so both places must change together.
-			writer.Write(202374880);
-			writer.Write(canvasWidth);
-			writer.Write(canvasHeight);
-			// This marker byte of 255 tells the reader that a name and a frame time follow. When
-			// opening, any other value makes the reader step back one byte, so the document data
-			// then starts right after the height.
-			writer.Write((byte)255);
-			// The name is written as its character count followed by the characters. The reader
-			// reads the same count and skips that many characters.
-			writer.Write(StringTable.DecodedString95().ToCharArray().Length);
-			writer.Write(StringTable.DecodedString95().ToCharArray());
-			// The animation frame time is stored in the header. Opening passes it back to the
-			// preview window before the frames are loaded.
-			long frameTime = overlay.GetFrameTime();
-			writer.Write(frameTime);
-			// The document is written before the palette, and opening reads them in the same
-			// order. Swapping either side breaks every saved file.
-			document.Save(writer);
-			palette.Save(writer);
-			writer.Close();
+			try {
+				// The file begins with this fixed number. Opening reads it back as an unsigned 32-bit
+				// value and refuses the file unless it matches, so both places must change together.
+				writer.Write(202374880);
+				writer.Write(canvasWidth);
+				writer.Write(canvasHeight);
+				// This marker byte of 255 tells the reader that a name and a frame time follow. When
+				// opening, any other value makes the reader step back one byte, so the document data
+				// then starts right after the height.
+				writer.Write((byte)255);
+				// The name is written as its character count followed by the characters. The reader
+				// reads the same count and skips that many characters.
+				writer.Write(StringTable.DecodedString95().ToCharArray().Length);
+				writer.Write(StringTable.DecodedString95().ToCharArray());
+				// The animation frame time is stored in the header. Opening passes it back to the
+				// preview window before the frames are loaded.
+				long frameTime = overlay.GetFrameTime();
+				writer.Write(frameTime);
+				// The document is written before the palette, and opening reads them in the same
+				// order. Swapping either side breaks every saved file.
+				document.Save(writer);
+				palette.Save(writer);
+			} finally {
+				writer.Close();
+			}
 			modified = false;
 			this.Text = fileName.Substring(fileName.LastIndexOf('\\') + 1);
 		}
@@ -2556,6 +2560,8 @@ namespace App
 		{
 			if (busy) return;
 			bool wasActive = SuspendUi();
+			// A failed write keeps the old name, so the document does not count as saved.
+			string previousName = fileName;
 			try {
 				SaveFileDialog dialog = new SaveFileDialog();
 				dialog.Filter = StringTable.DecodedString96();
@@ -2565,6 +2571,7 @@ namespace App
 					WriteFile();
 				}
 			} catch (Exception ex) {
+				fileName = previousName;
 				MessageBox.Show(StringTable.DecodedString97() + ex.Message);
 			}
 			if (wasActive) {
@@ -2580,6 +2587,7 @@ namespace App
 			if (busy) return;
 			if (!ConfirmDiscardChanges()) return;
 			bool wasActive = SuspendUi();
+			FileStream stream = null;
 			try {
 				OpenFileDialog dialog = new OpenFileDialog();
 				dialog.Filter = StringTable.DecodedString98();
@@ -2613,9 +2621,11 @@ namespace App
 						GC.Collect();
 					} else if (dialog.FileName.EndsWith(StringTable.DecodedString101())) {
 						Image image = Image.FromFile(dialog.FileName);
-						Bitmap bitmap = new Bitmap(image);
+						Bitmap copy = new Bitmap(image);
+						image.Dispose();
 						// The image is cloned into 32-bit ARGB format before it becomes a frame.
-						bitmap = bitmap.Clone(new Rectangle(0, 0, bitmap.Width, bitmap.Height), PixelFormat.Format32bppArgb);
+						Bitmap bitmap = copy.Clone(new Rectangle(0, 0, copy.Width, copy.Height), PixelFormat.Format32bppArgb);
+						copy.Dispose();
 						if (!TryResizeCanvas(bitmap.Width, bitmap.Height)) return;
 						LinkedList<Bitmap> frames = new LinkedList<Bitmap>();
 						frames.AddLast(bitmap);
@@ -2641,7 +2651,7 @@ namespace App
 						ShowToolPalette();
 						overlay.Render(document);
 					} else {
-						FileStream stream = new FileStream(dialog.FileName, FileMode.Open);
+						stream = new FileStream(dialog.FileName, FileMode.Open);
 						BinaryReader reader = new BinaryReader(stream);
 						uint magic = reader.ReadUInt32();
 						// A wrong magic number stops loading before anything is changed.
@@ -2667,7 +2677,7 @@ namespace App
 						}
 						// The canvas is resized before the document loads, because the loader is
 						// given the new width and height to build its frames.
-						TryResizeCanvas(width, height);
+						if (!TryResizeCanvas(width, height)) return;
 						document.Load(reader, imageSettings, canvasWidth, canvasHeight);
 						palette.Load(reader);
 						document.RebuildTextures(document.TransparentKeyColor());
@@ -2686,6 +2696,9 @@ namespace App
 			} catch (Exception ex) {
 				MessageBox.Show(StringTable.DecodedString104() + ex.Message);
 			} finally {
+				if (stream != null) {
+					stream.Close();
+				}
 				if (wasActive) {
 					ResumeUi();
 				}
@@ -2735,12 +2748,15 @@ namespace App
 							// width.
 							if (sheetWidth == 0) {
 								MessageBox.Show(StringTable.DecodedString106() + (maxWidth / canvasWidth));
+								foreach (Bitmap frame in scaled) {
+									frame.Dispose();
+								}
 								return;
 							}
 							// Rows are the frame count divided by the columns, plus one. For
 							// example, 20 frames in 16 columns give 2 rows.
 							int rows = 1 + scaled.Count / columns;
-							sheetWidth = frameCount * canvasWidth * scale;
+							sheetWidth = Math.Min(frameCount, columns) * canvasWidth * scale;
 							int sheetHeight = rows * canvasHeight * scale;
 							Bitmap sheet = new Bitmap(sheetWidth, sheetHeight);
 							int x = 0;
@@ -2756,6 +2772,7 @@ namespace App
 								}
 							}
 							sheet.Save(dialog.FileName, ImageFormat.Bmp);
+							sheet.Dispose();
 						} else if (dialog.FileName.EndsWith(StringTable.DecodedString99())) {
 							GifEncoder encoder = new GifEncoder();
 							encoder.Start(dialog.FileName);
@@ -2787,7 +2804,7 @@ namespace App
 								columns++;
 							}
 							int rows = 1 + scaled.Count / columns;
-							sheetWidth = frameCount * canvasWidth * scale;
+							sheetWidth = Math.Min(frameCount, columns) * canvasWidth * scale;
 							int sheetHeight = rows * canvasHeight * scale;
 							Bitmap sheet = new Bitmap(sheetWidth, sheetHeight);
 							int x = 0;
@@ -2801,6 +2818,7 @@ namespace App
 								}
 							}
 							sheet.Save(dialog.FileName, ImageFormat.Png);
+							sheet.Dispose();
 						}
 						// The enlarged frames are temporary copies, so they are disposed after
 						// every export path.

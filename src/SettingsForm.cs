@@ -88,9 +88,10 @@ namespace App
         {
             // validate fields
             uint f_level, f_port, f_threads, f_limit;
-            // All four numbers must parse as unsigned before any setting changes; one bad field
-            // leaves the configuration untouched.
-            if (UInt32.TryParse(textBox1.Text, out f_level) && UInt32.TryParse(textBox2.Text, out f_port) && UInt32.TryParse(textBox3.Text, out f_threads) && UInt32.TryParse(textBox4.Text, out f_limit))
+            // All four numbers must parse as unsigned and fit in an int before any setting changes;
+            // one bad field leaves the configuration untouched.
+            if (UInt32.TryParse(textBox1.Text, out f_level) && UInt32.TryParse(textBox2.Text, out f_port) && UInt32.TryParse(textBox3.Text, out f_threads) && UInt32.TryParse(textBox4.Text, out f_limit)
+                && f_level <= int.MaxValue && f_port <= int.MaxValue && f_threads <= int.MaxValue && f_limit <= int.MaxValue)
             {
                 // set values
                 Settings.SetMinimumLevel((int)f_level);
@@ -98,7 +99,6 @@ namespace App
                 // SetThreads raises 0 to 1, so a thread count of 0 is saved as 1.
                 Settings.SetThreads((int)f_threads);
                 Settings.SetEnabled(checkBox1.Checked);
-                // Values above int.MaxValue wrap to negatives in these casts.
                 Settings.SetSampleLimit((int)f_limit);
                 
                 // if present activation credentials

@@ -13,10 +13,10 @@
 
 /* Launcher.NativeMessage: hwnd, message, wParam, lParam, time, x, y. */
 typedef struct {
-    int hwnd;
+    void *hwnd;
     int message;
-    int wparam;
-    int lparam;
+    void *wparam;
+    void *lparam;
     int time;
     int x;
     int y;

@@ -45,6 +45,10 @@ namespace App.Tests
                 Editor.Document.BitmapRows[0].Last.Value.SetPixel(3, 4, Color.Blue);
                 editor.Overlay.SetFrameTime(240);
                 editor.Palette.SelectedSwatch = 5;
+                Dialogs.ChooseFile(TestEnvironment.Home);
+                Dialogs.Press("Ok");
+                editor.Click("SaveAsClick");
+                Assert.Equal(Localization.StringTable.DecodedString41(), editor.Get<string>("fileName"));
                 Dialogs.ChooseFile(path);
                 editor.Click("SaveAsClick");
                 Assert.True(File.Exists(path));
@@ -85,6 +89,38 @@ namespace App.Tests
                 Assert.Equal(shown + 2, Dialogs.Shown);
                 Assert.Equal(Red, Editor.Pixel(1, 1));
                 Assert.True(editor.Overlay.Visible);
+                File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+
+                // A canvas above 512x512 asks first; No leaves the document as it was.
+                using (BinaryWriter writer = new BinaryWriter(File.Create(path)))
+                {
+                    writer.Write(202374880);
+                    writer.Write(600);
+                    writer.Write(600);
+                    writer.Write((byte)0);
+                }
+                editor.Set("modified", false);
+                int boxes = 0;
+                using (Timer answer = new Timer())
+                {
+                    answer.Interval = 50;
+                    answer.Tick += delegate
+                    {
+                        foreach (Form form in Application.OpenForms)
+                        {
+                            if (form.Visible && form.Modal && Dialogs.PressOn(form, "No"))
+                            {
+                                boxes++;
+                                return;
+                            }
+                        }
+                    };
+                    answer.Start();
+                    Open(editor, path);
+                }
+                Assert.Equal(1, boxes);
+                Assert.Equal(64, Editor.Frame.Width);
+                Assert.Equal(Red, Editor.Pixel(1, 1));
             }
         }
 
@@ -162,6 +198,17 @@ namespace App.Tests
                     Assert.Equal(new Size(64, 32), sheet.Size);
                     Assert.Equal(Red, sheet.GetPixel(1, 1).ToArgb());
                     Assert.Equal(Blue, sheet.GetPixel(32, 0).ToArgb());
+                }
+
+                // Frames past 2048 pixels wrap to the next row.
+                editor.Form.TryResizeCanvas(1024, 4);
+                editor.Key(Keys.N);
+                editor.Key(Keys.N);
+                Editor.Document.BitmapRows[0].Last.Value.SetPixel(0, 0, Color.Blue);
+                using (Bitmap sheet = new Bitmap(Export(editor, "rows.png")))
+                {
+                    Assert.Equal(new Size(2048, 8), sheet.Size);
+                    Assert.Equal(Blue, sheet.GetPixel(0, 4).ToArgb());
                 }
             }
         }

@@ -52,7 +52,7 @@ namespace App.Tests
             {
                 SettingsForm form = new SettingsForm(editor.Form.imageSettings, "", "");
                 int port = editor.Form.imageSettings.GetPort();
-                foreach (string bad in new[] { "", "x", "-1" })
+                foreach (string bad in new[] { "", "x", "-1", "3000000000" })
                 {
                     Type(form, "0", bad, "1", "100", "", "");
                     int shown = Dialogs.Shown;

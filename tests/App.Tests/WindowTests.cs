@@ -73,6 +73,20 @@ namespace App.Tests
                     Assert.Equal(202374880u, reader.ReadUInt32());
                     Assert.Equal(64, reader.ReadInt32());
                 }
+
+                // An error inside a click takes the same way; the locked frame also fails the
+                // save, and the message says so.
+                editor.Set("fileName", "");
+                editor.Click("FillToolClick");
+                System.Drawing.Imaging.BitmapData locked = Editor.Frame.LockBits(new System.Drawing.Rectangle(0, 0, 64, 64), System.Drawing.Imaging.ImageLockMode.ReadOnly, Editor.Frame.PixelFormat);
+                string last = null;
+                Dialogs.When(form => Dialogs.PressOn(form, "Ok"));
+                Dialogs.When(form => (last = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form) as string) != null && Dialogs.PressOn(form, "Ok"));
+                editor.Mouse("MainForm_MouseClick", MouseButtons.Left, 5, 5);
+                Application.DoEvents();
+                Editor.Frame.UnlockBits(locked);
+                Assert.Equal(path, editor.Get<string>("fileName"));
+                Assert.Equal(Localization.StringTable.DecodedString45(), last);
             }
         }
     }
