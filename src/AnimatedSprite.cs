@@ -41,7 +41,8 @@ namespace App
 		{
 			// Only the first row of the strip is animated.
 			bitmaps = new LinkedList< Bitmap >( strip.BitmapRows[ 0 ] );
-			textures = new LinkedList< Texture >();
+			// A second load keeps the old textures for Rebuild to release.
+			if ( textures == null ) textures = new LinkedList< Texture >();
 			baseWidth = strip.FrameWidth;
 			baseHeight = strip.FrameHeight;
 			Rebuild( device );
@@ -82,7 +83,7 @@ namespace App
 			sprite.Draw2D( F, new Rectangle( 0, 0, ScaledWidth, ScaledHeight ), new SizeF( ScaledWidth, ScaledHeight ), new PointF( x, y ), System.Drawing.Color.White );
 			String Text = fps.ToString() + Localization.StringTable.DecodedString356();
 			// The fps label sits just below the scaled frame.
-			font.DrawText( sprite, Text, 0, ScaledHeight );
+			font.DrawText( sprite, Text, x, y + ScaledHeight );
 		}
 		public void NextFrame()
 		{

@@ -22,16 +22,20 @@ namespace App
 			atlasBitmap = new Bitmap((this.lastChar - this.firstChar + 1) * CharWidth, CharHeight);
 			Graphics g = Graphics.FromImage(this.atlasBitmap);
 			int aa = 0;
+			Font font = new Font(Localization.StringTable.DecodedString4(), 9, FontStyle.Regular);
+			SolidBrush brush = new SolidBrush(Color.Black);
 			for (char bb = firstChar; bb <= lastChar; bb++)
 			{
 				g.DrawString(
 					new String(bb, 1),
-					new Font(Localization.StringTable.DecodedString4(), 9, FontStyle.Regular),
-					new SolidBrush(Color.Black),
+					font,
+					brush,
 					aa,
 					0);
 				aa += CharWidth;
 			}
+			brush.Dispose();
+			font.Dispose();
 			g.Dispose();
 			atlasTexture = new Texture(device, this.atlasBitmap, Usage.None, Pool.Managed);
 		}

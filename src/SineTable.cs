@@ -28,12 +28,12 @@ class SineTable
 
     }
     /// <summary>
-    /// Input must be non-negative. The index scales by Count, so an input of exactly amount gives
-    /// Count and is out of range.
+    /// Input must be non-negative. Whole periods are taken off first, so an input of exactly
+    /// amount looks up the start of the table.
     /// </summary>
     public double Lookup(double number)
     {
-        while (number > amount)
+        while (number >= amount)
             number -= amount;
         int position;
         if (number == 0)

@@ -322,10 +322,11 @@ namespace App
 		{
 			// creates a new Bitmap
 			Image srcImg = (Bitmap)Image.FromFile(file);
-			this.bitmap = new Bitmap(srcImg);
+			Bitmap copy = new Bitmap(srcImg);
+			srcImg.Dispose();
 			// converts to a 32-bit ARGB Bitmap
-			this.bitmap = bitmap.Clone(new Rectangle(0, 0, bitmap.Width, bitmap.Height), PixelFormat.Format32bppArgb);
-			this.bitmap = (Bitmap)Image.FromFile(file);
+			this.bitmap = copy.Clone(new Rectangle(0, 0, copy.Width, copy.Height), PixelFormat.Format32bppArgb);
+			copy.Dispose();
 			// Create the image
 			this.CreateTexture(device, width, height, alphaStrength, brightness, red, green, setZero, color);
 		}
@@ -348,9 +349,11 @@ namespace App
 
 			// creates a new Bitmap
 			Image srcImg = (Bitmap)Image.FromFile(file);
-			this.bitmap = new Bitmap(srcImg);
+			Bitmap copy = new Bitmap(srcImg);
+			srcImg.Dispose();
 			// converts to a 32-bit ARGB Bitmap
-			this.bitmap = bitmap.Clone(new Rectangle(0, 0, bitmap.Width, bitmap.Height), PixelFormat.Format32bppArgb);
+			this.bitmap = copy.Clone(new Rectangle(0, 0, copy.Width, copy.Height), PixelFormat.Format32bppArgb);
+			copy.Dispose();
 
 			// Create the image
 			this.CreateTexture(device, width, height, alphaStrength, brightness, red, green, setZero, color);

@@ -7,7 +7,7 @@ namespace App {
     public class SpriteStrip {
         /// <summary>
         /// Frame number labels are drawn this many pixels above the strip. TrySeekFrame also
-        /// accepts clicks in this band by allowing negative columns down to this value.
+        /// accepts clicks in this band by allowing negative rows down to this value.
         /// </summary>
         private const int LabelOffset = -14;
 
@@ -73,6 +73,7 @@ namespace App {
             System.Drawing.Color highKey = this.TransparentKeyColor();
             attributes.SetColorKey(lowKey, highKey);
             graphics.DrawImage(source, new System.Drawing.Rectangle(0, 0, area.Width, area.Height), area.X, area.Y, area.Width, area.Height, System.Drawing.GraphicsUnit.Pixel, attributes);
+            attributes.Dispose();
             graphics.Dispose();
             return result;
         }
@@ -89,6 +90,7 @@ namespace App {
             System.Drawing.Color highKey = ((System.Drawing.Bitmap)source).GetPixel(0, 0);
             attributes.SetColorKey(lowKey, highKey);
             graphics.DrawImage(source, new System.Drawing.Rectangle(0, 0, area.Width, area.Height), area.X, area.Y, area.Width, area.Height, System.Drawing.GraphicsUnit.Pixel, attributes);
+            attributes.Dispose();
             graphics.Dispose();
             return result;
         }
@@ -112,6 +114,7 @@ namespace App {
             ImageOps.PaintRegion(new System.Drawing.Rectangle(1, 1, border.Width - 2, border.Height - 2), borderData, border.Width, border.Height, fill.ToArgb(), null);
             ImageOps.UnlockBitmap(border, borderData);
             this.borderTexture = new Microsoft.DirectX.Direct3D.Texture(this.GraphicsDevice, border, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed);
+            border.Dispose();
             if (object.Equals(this.selectedBorderTexture, (Microsoft.DirectX.Direct3D.Texture)null) == false) {
                 this.selectedBorderTexture.Dispose();
                 System.GC.Collect();
@@ -123,6 +126,7 @@ namespace App {
             ImageOps.PaintRegion(new System.Drawing.Rectangle(1, 1, selectedBorder.Width - 2, selectedBorder.Height - 2), selectedData, selectedBorder.Width, selectedBorder.Height, fill.ToArgb(), null);
             ImageOps.UnlockBitmap(selectedBorder, selectedData);
             this.selectedBorderTexture = new Microsoft.DirectX.Direct3D.Texture(this.GraphicsDevice, selectedBorder, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed);
+            selectedBorder.Dispose();
         }
 
         /// <summary>
@@ -142,7 +146,10 @@ namespace App {
                 for (int x = 0; x < sheet.Width; x += frameWidth) {
                     System.Drawing.Image frame = this.ExtractSubImage(sheet, new System.Drawing.Rectangle(x, 0, frameWidth, frameHeight));
                     row.AddLast(new System.Drawing.Bitmap(frame));
+                    frame.Dispose();
                 }
+
+                sheet.Dispose();
 
                 this.FrameWidth = frameWidth;
                 this.FrameHeight = frameHeight;
@@ -162,6 +169,7 @@ namespace App {
             System.Drawing.Bitmap frame = new System.Drawing.Bitmap(this.FrameWidth, this.FrameHeight);
             bitmaps.AddAfter(bitmaps.First, frame);
             textures.AddAfter(textures.First, new Microsoft.DirectX.Direct3D.Texture(this.GraphicsDevice, frame, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed));
+            this.AltTextureRows[this.RowIndex].AddAfter(this.AltTextureRows[this.RowIndex].First, new Microsoft.DirectX.Direct3D.Texture(this.GraphicsDevice, frame, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed));
             UndoHistory history = new UndoHistory(settings.GetSampleLimit());
             this.FrameData[this.RowIndex].AddAfter(this.FrameData[this.RowIndex].First, history);
         }
@@ -194,6 +202,7 @@ namespace App {
             altTextures.Last.Value.Dispose();
             bitmaps.RemoveLast();
             textures.RemoveLast();
+            altTextures.RemoveLast();
             histories.RemoveLast();
             this.RefreshFirstFrame(centerX, centerY, cosine, sine, shiftX, shiftY, false);
         }
@@ -208,7 +217,7 @@ namespace App {
             int row = mouseY - originY - (int)this.OffsetY;
             // column is checked against the full row width, not the visible width, so clicks
             // beyond drawn slots still select a frame.
-            if (column >= LabelOffset && row < this.FrameHeight && row >= 0 && column < this.FrameWidth * this.BitmapRows[this.RowIndex].Count) {
+            if (column >= 0 && row < this.FrameHeight && row >= LabelOffset && column < this.FrameWidth * this.BitmapRows[this.RowIndex].Count) {
                 int steps = column / this.FrameWidth;
                 while (steps > 0) {
                     this.RotateForward();
@@ -253,7 +262,7 @@ namespace App {
                 textures.AddLast(new Microsoft.DirectX.Direct3D.Texture(device, bitmaps.Last.Value, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed));
                 // The alternate texture is created from the same bitmap as the main texture. The
                 // extracted alternate image is not kept.
-                this.ExtractSubImage(altSheet, new System.Drawing.Rectangle(x, 0, frameWidth, frameHeight));
+                this.ExtractSubImage(altSheet, new System.Drawing.Rectangle(x, 0, frameWidth, frameHeight)).Dispose();
                 altTextures.AddLast(new Microsoft.DirectX.Direct3D.Texture(device, bitmaps.Last.Value, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed));
                 UndoHistory history = new UndoHistory(settings.GetSampleLimit());
                 histories.AddLast(history);
@@ -272,15 +281,19 @@ namespace App {
 
         /// <summary>
         /// Re-extracts every frame of the current row so key-coloured pixels become transparent,
-        /// then creates new textures. The old textures are cleared without being disposed.
+        /// then creates new textures. The old textures and bitmaps are disposed.
         /// </summary>
         public void RebuildTextures(System.Drawing.Color color) {
             System.Collections.Generic.LinkedList<System.Drawing.Bitmap> bitmaps = this.BitmapRows[this.RowIndex];
             System.Collections.Generic.LinkedList<Microsoft.DirectX.Direct3D.Texture> textures = this.TextureRows[this.RowIndex];
+            foreach (Microsoft.DirectX.Direct3D.Texture old in textures) {
+                old.Dispose();
+            }
             textures.Clear();
             System.Collections.Generic.LinkedListNode<System.Drawing.Bitmap> node = bitmaps.First;
             while (node != null) {
                 System.Drawing.Bitmap frame = (System.Drawing.Bitmap)this.ExtractSubImage(node.Value, new System.Drawing.Rectangle(0, 0, this.FrameWidth, this.FrameHeight));
+                node.Value.Dispose();
                 node.Value = frame;
                 textures.AddLast(new Microsoft.DirectX.Direct3D.Texture(this.GraphicsDevice, frame, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed));
                 node = node.Next;
@@ -391,8 +404,10 @@ namespace App {
             System.Collections.Generic.LinkedList<System.Drawing.Bitmap> bitmaps = this.BitmapRows[this.RowIndex];
             System.Collections.Generic.LinkedList<Microsoft.DirectX.Direct3D.Texture> altTextures = this.AltTextureRows[this.RowIndex];
             System.Drawing.Bitmap frame = bitmaps.First.Value;
+            System.Drawing.Bitmap old = frame;
             if (reextract) {
                 bitmaps.First.Value = frame = (System.Drawing.Bitmap)this.ExtractSubImage(frame, new System.Drawing.Rectangle(0, 0, frame.Width, frame.Height));
+                old.Dispose();
             }
 
             // The old alternate texture is disposed and removed before its replacement goes in at
@@ -429,6 +444,16 @@ namespace App {
         /// </summary>
         public void Load(System.IO.BinaryReader reader, LicenseSettings settings, int frameWidth, int frameHeight) {
             int rowCount = reader.ReadInt32();
+            foreach (var row in this.BitmapRows) {
+                foreach (var frame in row) {
+                    frame.Dispose();
+                }
+            }
+            foreach (var row in System.Linq.Enumerable.Concat(this.TextureRows, this.AltTextureRows)) {
+                foreach (var texture in row) {
+                    texture.Dispose();
+                }
+            }
             this.BitmapRows.Clear();
             this.TextureRows.Clear();
             this.AltTextureRows.Clear();

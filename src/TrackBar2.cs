@@ -47,18 +47,17 @@ namespace App
             this.horizontalPage = (uint)((double)width / scaleX);
             this.horizontalStep = 1u;
             // This clamps the position so the page ends at the range. For example, range 200, page
-            // 100 and position 150 becomes 100. If the page is larger than the range, the unsigned
-            // subtraction wraps.
+            // 100 and position 150 becomes 100. A page larger than the range starts at 0.
             if (this.horizontalPosition + this.horizontalPage > this.horizontalRange)
             {
-                this.horizontalPosition = this.horizontalRange - this.horizontalPage;
+                this.horizontalPosition = this.horizontalPage > this.horizontalRange ? 0u : this.horizontalRange - this.horizontalPage;
             }
             this.verticalRange = (uint)height;
             this.verticalPage = (uint)((double)height / scaleY);
             this.verticalStep = 1u;
             if (this.verticalPosition + this.verticalPage > this.verticalRange)
             {
-                this.verticalPosition = this.verticalRange - this.verticalPage;
+                this.verticalPosition = this.verticalPage > this.verticalRange ? 0u : this.verticalRange - this.verticalPage;
             }
             // The old texture is disposed before a new one is made, followed by a forced full
             // collection.
@@ -273,9 +272,8 @@ namespace App
                                 if (mouseX >= trackLeft && mouseX < trackLeft + hTrackLength && mouseY >= hTrackTop && mouseY < hTrackTop + hTrackHeight)
                                 {
                                     // A click on the track before the thumb steps back one step,
-                                    // and after it steps forward one. These steps are not clamped
-                                    // here; BuildTextures only clamps the high end of the position
-                                    // it keeps.
+                                    // and after it steps forward one, which takes the position
+                                    // that BuildTextures clamps at the high end.
                                     if (mouseX < hThumbLeft)
                                     {
                                         scrollX -= (int)this.horizontalStep;
@@ -287,6 +285,7 @@ namespace App
                                     {
                                         scrollX += (int)this.horizontalStep;
                                         this.BuildTextures(device, width, height, zoomX, zoomY, scrollX, scrollY, scaleX, scaleY);
+                                        scrollX = (int)this.horizontalPosition;
                                         strip.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
                                         result = true;
                                     }
@@ -326,6 +325,7 @@ namespace App
                                                 this.verticalPosition += this.verticalStep;
                                                 scrollY += (int)this.horizontalStep;
                                                 this.BuildTextures(device, width, height, zoomX, zoomY, scrollX, scrollY, scaleX, scaleY);
+                                                scrollY = (int)this.verticalPosition;
                                                 strip.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
                                                 result = true;
                                             }

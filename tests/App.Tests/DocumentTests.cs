@@ -19,6 +19,7 @@ namespace App.Tests
         {
             Assert.Equal(strip.BitmapRows[0].Count, strip.TextureRows[0].Count);
             Assert.Equal(strip.BitmapRows[0].Count, strip.FrameData[0].Count);
+            Assert.Equal(strip.BitmapRows[0].Count, strip.AltTextureRows[0].Count);
         }
 
         [Fact]
@@ -70,8 +71,9 @@ namespace App.Tests
             Bitmap[] frames = strip.BitmapRows[0].ToArray();
             Assert.True(strip.TrySeekFrame(35 + 25 + 2 * 16 + 3, 80, 35, 75, 1, 1, 25, 1, 1, 0, 0));
             Assert.Same(frames[2], strip.BitmapRows[0].First.Value);
-            Assert.True(strip.TrySeekFrame(35 + 25 - 10, 80, 35, 75, 1, 1, 25, 1, 1, 0, 0));
-            Assert.Same(frames[2], strip.BitmapRows[0].First.Value);
+            Assert.False(strip.TrySeekFrame(35 + 25 - 10, 80, 35, 75, 1, 1, 25, 1, 1, 0, 0));
+            Assert.True(strip.TrySeekFrame(35 + 25 + 16 + 3, 75 - 10, 35, 75, 1, 1, 25, 1, 1, 0, 0));
+            Assert.Same(frames[3], strip.BitmapRows[0].First.Value);
             Assert.False(strip.TrySeekFrame(35 + 25 + 4 * 16, 80, 35, 75, 1, 1, 25, 1, 1, 0, 0));
             Assert.False(strip.TrySeekFrame(35 + 25, 75 + 16, 35, 75, 1, 1, 25, 1, 1, 0, 0));
         }

@@ -54,6 +54,7 @@ namespace App.Tests
             Assert.Contains(ellipse, p => p.X == 12 && p.Y == 20);
             Assert.DoesNotContain(ellipse, p => p.X == 20 && p.Y == 20);
             Assert.Empty(LinePlotter.CircleLine(new System.Drawing.Point(5, 5), new System.Drawing.Point(5, 5), 1, table, 0));
+            Assert.Equal(0, table.Lookup(2 * System.Math.PI), 6);
         }
 
         [Fact]
