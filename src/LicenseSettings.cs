@@ -11,15 +11,15 @@ namespace App
     public class LicenseSettings
     {
         // configuration values
-        private int e_minimumLevel;     // minimum level
+        private int e_repeat;           // GIF repeat count
         /// <summary>
         /// Each field mirrors one value under the same registry subkey and is filled by
         /// LoadDefaults in the constructor.
         /// </summary>
-        private int e_port;             // port
-        private int e_threads;          // thread count
-        private bool e_enabled;         // enabled state
-        private int e_sampleLimit;      // sample limit
+        private int e_frameDelay;       // GIF frame delay
+        private int e_pixelSize;        // export pixel size
+        private bool e_lineJoining;     // line joining state
+        private int e_undoLimit;        // undo limit
         private string e_licenseKey;    // license key
         private string e_licenseCode;   // license code
 
@@ -67,62 +67,62 @@ namespace App
             bool f_ret = true;
             // The &= keeps going after a failed write, so every value is attempted and the result
             // is false if any one failed.
-            f_ret &= WriteRegistryInt(StringTable.DecodedString313(), e_minimumLevel);
-            f_ret &= WriteRegistryInt(StringTable.DecodedString314(), e_port);
-            f_ret &= WriteRegistryInt(StringTable.DecodedString315(), e_threads);
-            f_ret &= WriteRegistryInt(StringTable.DecodedString315(), e_threads);
-            f_ret &= WriteRegistryInt(StringTable.DecodedString316(), BoolToInt(e_enabled));
-            f_ret &= WriteRegistryInt(StringTable.DecodedString317(), e_sampleLimit);
+            f_ret &= WriteRegistryInt(StringTable.DecodedString313(), e_repeat);
+            f_ret &= WriteRegistryInt(StringTable.DecodedString314(), e_frameDelay);
+            f_ret &= WriteRegistryInt(StringTable.DecodedString315(), e_pixelSize);
+            f_ret &= WriteRegistryInt(StringTable.DecodedString315(), e_pixelSize);
+            f_ret &= WriteRegistryInt(StringTable.DecodedString316(), BoolToInt(e_lineJoining));
+            f_ret &= WriteRegistryInt(StringTable.DecodedString317(), e_undoLimit);
             f_ret &= WriteRegistryString(StringTable.DecodedString318(), e_licenseKey);
             f_ret &= WriteRegistryString(StringTable.DecodedString319(), e_licenseCode);
             return f_ret;
         }
 
         /// <summary>
-        /// Gets current minimum level
+        /// Gets current GIF repeat count
         /// </summary>
-        /// <returns>Minimum level</returns>
-        public int GetMinimumLevel()
+        /// <returns>GIF repeat count</returns>
+        public int GetRepeat()
         {
-            return e_minimumLevel;
+            return e_repeat;
         }
 
         /// <summary>
-        /// Gets current port
+        /// Gets current GIF frame delay
         /// </summary>
-        /// <returns>Port</returns>
-        public int GetPort()
+        /// <returns>GIF frame delay</returns>
+        public int GetFrameDelay()
         {
-            return e_port;
+            return e_frameDelay;
         }
 
         /// <summary>
-        /// Gets current enabled state
+        /// Gets current line joining state
         /// </summary>
-        /// <returns>Enabled state</returns>
-        public bool IsEnabled()
+        /// <returns>Line joining state</returns>
+        public bool IsLineJoining()
         {
-            return e_enabled;
+            return e_lineJoining;
         }
 
         /// <summary>
-        /// Sets enabled state
+        /// Sets line joining state
         /// </summary>
-        /// <param name="c_input">Enabled state</param>
-        public void SetEnabled(bool c_input)
+        /// <param name="c_input">Line joining state</param>
+        public void SetLineJoining(bool c_input)
         {
-            // set enabled variable
-            e_enabled = c_input;
+            // set line joining variable
+            e_lineJoining = c_input;
         }
 
         /// <summary>
-        /// Sets minimum level
+        /// Sets GIF repeat count
         /// </summary>
-        /// <param name="c_input">Minimum level</param>
-        public void SetMinimumLevel(int c_input)
+        /// <param name="c_input">GIF repeat count</param>
+        public void SetRepeat(int c_input)
         {
-            // set minimum level variable
-            e_minimumLevel = c_input;
+            // set GIF repeat count variable
+            e_repeat = c_input;
         }
 
         /// <summary>
@@ -164,54 +164,54 @@ namespace App
         }
 
         /// <summary>
-        /// Sets port
+        /// Sets GIF frame delay
         /// </summary>
-        /// <param name="c_input">Port</param>
-        public void SetPort(int c_input)
+        /// <param name="c_input">GIF frame delay</param>
+        public void SetFrameDelay(int c_input)
         {
-            // set port variable
-            e_port = c_input;
+            // set GIF frame delay variable
+            e_frameDelay = c_input;
         }
 
         /// <summary>
-        /// Sets thread count
+        /// Sets export pixel size
         /// </summary>
-        /// <param name="c_input">Thread count</param>
-        public void SetThreads(int c_input)
+        /// <param name="c_input">Export pixel size</param>
+        public void SetPixelSize(int c_input)
         {
             // validate value
             if (c_input < 1) c_input = 1;
 
-            // set thread count variable
-            e_threads = c_input;
+            // set export pixel size variable
+            e_pixelSize = c_input;
         }
 
         /// <summary>
-        /// Gets thread count
+        /// Gets export pixel size
         /// </summary>
-        /// <returns>Thread count</returns>
-        public int GetThreads()
+        /// <returns>Export pixel size</returns>
+        public int GetPixelSize()
         {
-            return e_threads;
+            return e_pixelSize;
         }
 
         /// <summary>
-        /// Sets sample limit
+        /// Sets undo limit
         /// </summary>
-        /// <param name="c_input">Sample limit</param>
-        public void SetSampleLimit(int c_input)
+        /// <param name="c_input">Undo limit</param>
+        public void SetUndoLimit(int c_input)
         {
-            // set sample limit
-            e_sampleLimit = c_input;
+            // set undo limit
+            e_undoLimit = c_input;
         }
 
         /// <summary>
-        /// Gets sample limit
+        /// Gets undo limit
         /// </summary>
-        /// <returns>Sample limit</returns>
-        public int GetSampleLimit()
+        /// <returns>Undo limit</returns>
+        public int GetUndoLimit()
         {
-            return e_sampleLimit;
+            return e_undoLimit;
         }
 
         /// <summary>
@@ -369,25 +369,25 @@ namespace App
         public void LoadDefaults()
         {
             // load state things
-            if ((e_minimumLevel = ReadRegistryInt(StringTable.DecodedString313())) == -1)
+            if ((e_repeat = ReadRegistryInt(StringTable.DecodedString313())) == -1)
             {
                 // Missing or unreadable values get a default that is written back at once, so the
                 // next start finds them. If the write fails, the default is still used for this
                 // session.
-                e_minimumLevel = 0;
-                WriteRegistryInt(StringTable.DecodedString313(), e_minimumLevel);
+                e_repeat = 0;
+                WriteRegistryInt(StringTable.DecodedString313(), e_repeat);
             }
 
-            if ((e_port = ReadRegistryInt(StringTable.DecodedString314())) == -1)
+            if ((e_frameDelay = ReadRegistryInt(StringTable.DecodedString314())) == -1)
             {
-                e_port = 80;
-                WriteRegistryInt(StringTable.DecodedString314(), e_port);
+                e_frameDelay = 80;
+                WriteRegistryInt(StringTable.DecodedString314(), e_frameDelay);
             }
 
-            if ((e_threads = ReadRegistryInt(StringTable.DecodedString315())) == -1)
+            if ((e_pixelSize = ReadRegistryInt(StringTable.DecodedString315())) == -1)
             {
-                e_threads = 1;
-                WriteRegistryInt(StringTable.DecodedString315(), e_threads);
+                e_pixelSize = 1;
+                WriteRegistryInt(StringTable.DecodedString315(), e_pixelSize);
             }
 
             // The flag goes through a temporary because the field is a bool and -1 has to be
@@ -395,16 +395,16 @@ namespace App
             int f_value;
             if ((f_value = ReadRegistryInt(StringTable.DecodedString316())) == -1)
             {
-                e_enabled = false;
-                WriteRegistryInt(StringTable.DecodedString316(), BoolToInt(e_enabled));
+                e_lineJoining = false;
+                WriteRegistryInt(StringTable.DecodedString316(), BoolToInt(e_lineJoining));
             }
-            else e_enabled = IntToBool(f_value);
+            else e_lineJoining = IntToBool(f_value);
 
-            if ((e_sampleLimit = ReadRegistryInt(StringTable.DecodedString317())) == -1)
+            if ((e_undoLimit = ReadRegistryInt(StringTable.DecodedString317())) == -1)
             {
-                // The default sample limit is 250000.
-                e_sampleLimit = 250000;
-                WriteRegistryInt(StringTable.DecodedString317(), e_sampleLimit);
+                // The default undo limit is 250000.
+                e_undoLimit = 250000;
+                WriteRegistryInt(StringTable.DecodedString317(), e_undoLimit);
             }
 
             // license key and code

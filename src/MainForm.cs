@@ -133,14 +133,14 @@ namespace App
 		private ToolStripMenuItem replaceFrameMenuItem;
 		private ToolStrip toolStrip;
 		public ToolStripButton pointerToolButton;
-		public ToolStripButton brushToolButton;
+		public ToolStripButton arcToolButton;
 		public ToolStripSeparator toolSeparatorOne;
 		public ToolStripButton colorPickToolButton;
 		public ToolStripButton fillToolButton;
-		public ToolStripButton magicWandToolButton;
+		public ToolStripButton outlineFillToolButton;
 		public ToolStripSeparator toolSeparatorTwo;
-		public ToolStripButton lineToolButton;
 		public ToolStripButton rectangleToolButton;
+		public ToolStripButton ellipseToolButton;
 		public ToolStripButton selectToolButton;
 		private ToolStripMenuItem mirrorReferenceMenuItem;
 		private ToolStripMenuItem selectionMenu;
@@ -166,7 +166,7 @@ namespace App
 		private ToolStripMenuItem invertSelectionMenuItem;
 		private ToolStripMenuItem saveAsMenuItem;
 		private ToolStripMenuItem toggleBackgroundMenuItem;
-		public ToolStripButton cloneToolButton;
+		public ToolStripButton replaceColorToolButton;
 		public ToolStripButton smudgeToolButton;
 		private ToolStripDropDownButton brushSizeButton;
 		private ToolStripMenuItem brushSizeOneMenuItem;
@@ -349,7 +349,7 @@ namespace App
 						// For freehand strokes, consecutive mouse samples are joined by straight
 						// lines so fast moves leave no gaps. Selections, outlines and circles
 						// already come as connected point lists.
-						if (imageSettings.IsEnabled() && previous.X != -1 && !drawingSelection &&
+						if (imageSettings.IsLineJoining() && previous.X != -1 && !drawingSelection &&
 							!drawingOutline && !drawingCircle) {
 							LinkedList<Point3D> line = LinePlotter.StraightLine(new Point(previous.X, previous.Y),
 																				 new Point(point.X, point.Y), point.Z);
@@ -478,8 +478,8 @@ namespace App
 			ShowToolPalette();
 			overlay.Render(document);
 			LinkedList<UndoHistory> histories = new LinkedList<UndoHistory>();
-			// Each frame's undo history is limited by the sample limit from the settings.
-			histories.AddLast(new UndoHistory(imageSettings.GetSampleLimit()));
+			// Each frame's undo history is limited by the undo limit from the settings.
+			histories.AddLast(new UndoHistory(imageSettings.GetUndoLimit()));
 			document.FrameData.Clear();
 			document.FrameData.Add(histories);
 			// Zoom restarts at 5, and FitToWindow then shrinks it if the window is too small.
@@ -924,15 +924,15 @@ namespace App
 			// stored so that KeyUp can restore it.
 			if (shiftDown && !shiftWasDown) {
 				savedMode = modeMenu.GetMode();
-				modeMenu.SelectMode(ModeMenu.MenuMode.Choice2);
+				modeMenu.SelectMode(ModeMenu.MenuMode.Arc);
 			}
 			if (controlDown && !controlWasDown) {
 				savedMode = modeMenu.GetMode();
-				modeMenu.SelectMode(ModeMenu.MenuMode.Choice3);
+				modeMenu.SelectMode(ModeMenu.MenuMode.Rectangle);
 			}
 			if (tabDown && !tabWasDown) {
 				savedMode = modeMenu.GetMode();
-				modeMenu.SelectMode(ModeMenu.MenuMode.Choice4);
+				modeMenu.SelectMode(ModeMenu.MenuMode.Ellipse);
 			}
 			// The current states are copied last, so the next call can detect new presses.
 			shiftWasDown = shiftDown;
@@ -1108,7 +1108,7 @@ namespace App
 		private void CaptureWholeCanvas()
 		{
 			if (!capture.IsCaptured()) {
-				modeMenu.SelectMode(ModeMenu.MenuMode.Choice9);
+				modeMenu.SelectMode(ModeMenu.MenuMode.Select);
 				capture.CaptureBetween(0, 0, canvasWidth - 1, canvasHeight - 1,
 									   document.BitmapRows[document.RowIndex].First.Value,
 									   document.TransparentKeyColor().ToArgb(), device, zoomX, zoomY,
@@ -1239,35 +1239,36 @@ namespace App
 				}
 				if (busy) return;
 				if (e.KeyCode == Keys.D1) {
-					modeMenu.SelectMode(ModeMenu.MenuMode.Choice1);
+					modeMenu.SelectMode(ModeMenu.MenuMode.Pointer);
 				}
 				if (e.KeyCode == Keys.D2) {
-					modeMenu.SelectMode(ModeMenu.MenuMode.Choice2);
+					modeMenu.SelectMode(ModeMenu.MenuMode.Arc);
 				}
 				if (e.KeyCode == Keys.D3) {
-					modeMenu.SelectMode(ModeMenu.MenuMode.Choice3);
+					modeMenu.SelectMode(ModeMenu.MenuMode.Rectangle);
 				}
 				if (e.KeyCode == Keys.D4) {
-					modeMenu.SelectMode(ModeMenu.MenuMode.Choice4);
+					modeMenu.SelectMode(ModeMenu.MenuMode.Ellipse);
 				}
 				if (e.KeyCode == Keys.D5) {
-					modeMenu.SelectMode(ModeMenu.MenuMode.Choice5);
+					modeMenu.SelectMode(ModeMenu.MenuMode.ColorPick);
 				}
 				if (e.KeyCode == Keys.D6) {
-					modeMenu.SelectMode(ModeMenu.MenuMode.Choice6);
+					modeMenu.SelectMode(ModeMenu.MenuMode.Fill);
 				}
 				if (e.KeyCode == Keys.D7) {
-					modeMenu.SelectMode(ModeMenu.MenuMode.Choice7);
+					modeMenu.SelectMode(ModeMenu.MenuMode.OutlineFill);
 				}
-				// Key 8 selects Choice9, and keys 9 and 0 shift up one place in the same way.
+				// Key 8 selects Select, skipping Unassigned, and keys 9 and 0 shift up one place in the
+				// same way.
 				if (e.KeyCode == Keys.D8) {
-					modeMenu.SelectMode(ModeMenu.MenuMode.Choice9);
+					modeMenu.SelectMode(ModeMenu.MenuMode.Select);
 				}
 				if (e.KeyCode == Keys.D9) {
-					modeMenu.SelectMode(ModeMenu.MenuMode.Choice10);
+					modeMenu.SelectMode(ModeMenu.MenuMode.ReplaceColor);
 				}
 				if (e.KeyCode == Keys.D0) {
-					modeMenu.SelectMode(ModeMenu.MenuMode.Choice11);
+					modeMenu.SelectMode(ModeMenu.MenuMode.Smudge);
 				}
 				if (e.KeyCode == Keys.M) {
 					RefreshSelectionPreview();
@@ -1521,8 +1522,8 @@ namespace App
 						return;
 					}
 					// While a selection is active, only the two fill tools respond to clicks.
-					if (capture.IsCaptured() && modeMenu.GetMode() != ModeMenu.MenuMode.Choice6 &&
-						modeMenu.GetMode() != ModeMenu.MenuMode.Choice7) {
+					if (capture.IsCaptured() && modeMenu.GetMode() != ModeMenu.MenuMode.Fill &&
+						modeMenu.GetMode() != ModeMenu.MenuMode.OutlineFill) {
 						positionLabel.Text = StringTable.DecodedString76();
 						return;
 					}
@@ -1539,7 +1540,7 @@ namespace App
 						color = palette.GetSelectedColor().ToArgb();
 					}
 					// Flood fill
-					if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice6) {
+					if (modeMenu.GetMode() == ModeMenu.MenuMode.Fill) {
 						Bitmap frame = document.BitmapRows[document.RowIndex].First.Value;
 						busy = true;
 						UndoHistory history = document.FrameData[document.RowIndex].First.Value;
@@ -1578,7 +1579,7 @@ namespace App
 						return;
 					}
 					// Fill by connectivity
-					if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice7) {
+					if (modeMenu.GetMode() == ModeMenu.MenuMode.OutlineFill) {
 						Bitmap frame = document.BitmapRows[document.RowIndex].First.Value;
 						busy = true;
 						UndoHistory history = document.FrameData[document.RowIndex].First.Value;
@@ -1619,11 +1620,11 @@ namespace App
 						overlay.Render(document);
 						return;
 					}
-					if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice11 ||
-						modeMenu.GetMode() == ModeMenu.MenuMode.Choice5) {
+					if (modeMenu.GetMode() == ModeMenu.MenuMode.Smudge ||
+						modeMenu.GetMode() == ModeMenu.MenuMode.ColorPick) {
 						return;
 					}
-					if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice10) {
+					if (modeMenu.GetMode() == ModeMenu.MenuMode.ReplaceColor) {
 						UndoHistory history = document.FrameData[0].First.Value;
 						ReplaceColorEverywhere(x, y, e, history);
 						ShowToolPalette();
@@ -1654,7 +1655,7 @@ namespace App
 		{
 			try {
 				if (busy) return;
-				if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice2 && drawingArc) {
+				if (modeMenu.GetMode() == ModeMenu.MenuMode.Arc && drawingArc) {
 					if (e.Delta > 0) {
 						arcDepth++;
 					} else if (e.Delta < 0) {
@@ -1750,9 +1751,9 @@ namespace App
 					return;
 				}
 				if (IsInsideCanvas(x, y)) {
-					// Control with the middle button switches to Choice5 and also starts a pan.
+					// Control with the middle button switches to the colour picker and also starts a pan.
 					if (controlDown && e.Button == MouseButtons.Middle) {
-						modeMenu.SelectMode(ModeMenu.MenuMode.Choice5);
+						modeMenu.SelectMode(ModeMenu.MenuMode.ColorPick);
 					}
 					if (e.Button == MouseButtons.Middle) {
 						panning = true;
@@ -1763,28 +1764,28 @@ namespace App
 						panOriginX = scrollX;
 						panOriginY = scrollY;
 					}
-					if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice5) {
+					if (modeMenu.GetMode() == ModeMenu.MenuMode.ColorPick) {
 						Bitmap frame = document.BitmapRows[document.RowIndex].First.Value;
 						Color picked = frame.GetPixel(x, y);
 						palette.SetCustomColor(picked.ToArgb());
 						ShowColorInfo(picked);
-					} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice2) {
+					} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Arc) {
 						positionLabel.Text = string.Concat(new object[] { StringTable.DecodedString77(), x,
 							StringTable.DecodedString51(), y, StringTable.DecodedString78() });
 						startPoint = new Point(x, y);
 						drawingArc = true;
 						arcDepth = 0;
-					} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice3) {
+					} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Rectangle) {
 						positionLabel.Text = string.Concat(new object[] { StringTable.DecodedString79(), x,
 							StringTable.DecodedString51(), y, StringTable.DecodedString78() });
 						startPoint = new Point(x, y);
 						drawingOutline = true;
-					} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice4) {
+					} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Ellipse) {
 						positionLabel.Text = string.Concat(new object[] { StringTable.DecodedString80(), x,
 							StringTable.DecodedString51(), y, StringTable.DecodedString78() });
 						startPoint = new Point(x, y);
 						drawingCircle = true;
-					} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice9) {
+					} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Select) {
 						// A press inside an existing selection starts moving it. A press anywhere
 						// else commits it first and begins a new one.
 						if (capture.IsCaptured() && capture.ContainsPoint(new Point(x, y))) {
@@ -1806,7 +1807,7 @@ namespace App
 							startPoint = new Point(x, y);
 							drawingSelection = true;
 						}
-					} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice11) {
+					} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Smudge) {
 						UndoHistory history = document.FrameData[0].First.Value;
 						Smudge(x, y, e, history, true);
 					}
@@ -1975,7 +1976,7 @@ namespace App
 					strokeColor = palette.GetSelectedColor().ToArgb();
 				}
 				if (e.Button == MouseButtons.Left || e.Button == MouseButtons.Right) {
-					if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice9) {
+					if (modeMenu.GetMode() == ModeMenu.MenuMode.Select) {
 						// Moving a selection shifts it by the distance since the last move. The
 						// start point then advances, so each step is incremental.
 						if (capture.IsCaptured() && capture.ContainsPoint(new Point(startPoint.X, startPoint.Y))) {
@@ -1998,13 +1999,13 @@ namespace App
 						}
 					} else {
 						if (capture.IsCaptured()) {
-							if (modeMenu.GetMode() != ModeMenu.MenuMode.Choice6 &&
-								modeMenu.GetMode() != ModeMenu.MenuMode.Choice7) {
+							if (modeMenu.GetMode() != ModeMenu.MenuMode.Fill &&
+								modeMenu.GetMode() != ModeMenu.MenuMode.OutlineFill) {
 								positionLabel.Text = StringTable.DecodedString76();
 							}
 							return;
 						}
-						if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice2 && drawingArc) {
+						if (modeMenu.GetMode() == ModeMenu.MenuMode.Arc && drawingArc) {
 							endPoint = new Point(x, y);
 							positionLabel.Text = string.Concat(new object[] { StringTable.DecodedString85(), startPoint.X,
 								StringTable.DecodedString51(), startPoint.Y, StringTable.DecodedString83(), endPoint.X,
@@ -2018,7 +2019,7 @@ namespace App
 									AddStrokePoint(node.Value);
 								}
 							}
-						} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice3 && drawingOutline) {
+						} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Rectangle && drawingOutline) {
 							endPoint = new Point(x, y);
 							positionLabel.Text = string.Concat(new object[] { StringTable.DecodedString79(), startPoint.X,
 								StringTable.DecodedString51(), startPoint.Y, StringTable.DecodedString83(), endPoint.X,
@@ -2030,7 +2031,7 @@ namespace App
 								points.RemoveFirst();
 								AddStrokePoint(node.Value);
 							}
-						} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice4 && drawingCircle) {
+						} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Ellipse && drawingCircle) {
 							endPoint = new Point(x, y);
 							positionLabel.Text = string.Concat(new object[] { StringTable.DecodedString80(), startPoint.X,
 								StringTable.DecodedString51(), startPoint.Y, StringTable.DecodedString83(), endPoint.X,
@@ -2042,7 +2043,7 @@ namespace App
 								points.RemoveFirst();
 								AddStrokePoint(node.Value);
 							}
-						} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice1) {
+						} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Pointer) {
 							if (IsInsideCanvas(x, y)) {
 								Point3D point;
 								point.X = x;
@@ -2050,7 +2051,7 @@ namespace App
 								point.Z = strokeColor;
 								AddStrokePoint(point);
 							}
-						} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice11) {
+						} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Smudge) {
 							UndoHistory history = document.FrameData[0].First.Value;
 							Smudge(x, y, e, history, false);
 						}
@@ -2211,7 +2212,7 @@ namespace App
 			Point previous = new Point(-1, 0);
 			foreach (Point3D point in strokePoints) {
 				Point current = new Point(point.X, point.Y);
-				if (imageSettings.IsEnabled() && previous.X != -1 && !drawingSelection && !drawingOutline && !drawingCircle) {
+				if (imageSettings.IsLineJoining() && previous.X != -1 && !drawingSelection && !drawingOutline && !drawingCircle) {
 					LinkedList<Point3D> line = LinePlotter.StraightLine(previous, current, point.Z);
 					foreach (Point3D linePoint in line) {
 						foreach (Point3D brushPoint in GetBrushPoints(linePoint)) {
@@ -2290,7 +2291,7 @@ namespace App
 					drawingSelection = false;
 					palette.SelectedSwatch = savedSwatch;
 					brushReach = savedBrushReach;
-				} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice11) {
+				} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Smudge) {
 					if (smudgeGroupOpen) {
 						UndoHistory history = document.FrameData[0].First.Value;
 						history.EndGroup();
@@ -2298,10 +2299,10 @@ namespace App
 						ShowToolPalette();
 						overlay.Render(document);
 					}
-				} else if (modeMenu.GetMode() == ModeMenu.MenuMode.Choice10 ||
-						   modeMenu.GetMode() == ModeMenu.MenuMode.Choice7 ||
-						   modeMenu.GetMode() == ModeMenu.MenuMode.Choice6 ||
-						   modeMenu.GetMode() == ModeMenu.MenuMode.Choice5) {
+				} else if (modeMenu.GetMode() == ModeMenu.MenuMode.ReplaceColor ||
+						   modeMenu.GetMode() == ModeMenu.MenuMode.OutlineFill ||
+						   modeMenu.GetMode() == ModeMenu.MenuMode.Fill ||
+						   modeMenu.GetMode() == ModeMenu.MenuMode.ColorPick) {
 					// These tools act on click or press, so any collected points are dropped.
 					strokePoints.Clear();
 				} else {
@@ -2605,7 +2606,7 @@ namespace App
 							document.BitmapRows.Add(frames);
 							for (int i = 1; i < decoder.FrameCount; i++) {
 								frames.AddLast((Bitmap)decoder.GetFrame(i));
-								UndoHistory history = new UndoHistory(imageSettings.GetSampleLimit());
+								UndoHistory history = new UndoHistory(imageSettings.GetUndoLimit());
 								document.FrameData[document.RowIndex].AddAfter(document.FrameData[document.RowIndex].First, history);
 							}
 							document.RebuildTextures(document.TransparentKeyColor());
@@ -2720,15 +2721,15 @@ namespace App
 					if (dialog.FileName.EndsWith(StringTable.DecodedString101()) ||
 						dialog.FileName.EndsWith(StringTable.DecodedString99()) ||
 						dialog.FileName.EndsWith(StringTable.DecodedString102())) {
-						// The value from GetThreads is used as the pixel multiplier for every
+						// The value from GetPixelSize is used as the pixel multiplier for every
 						// exported frame. Each canvas pixel becomes a square of that size.
-						int scale = imageSettings.GetThreads();
+						int scale = imageSettings.GetPixelSize();
 						LinkedList<Bitmap> scaled = new LinkedList<Bitmap>();
 						foreach (Bitmap frame in document.BitmapRows[0]) {
-							Bitmap large = new Bitmap(frame.Width * imageSettings.GetThreads(),
-													  frame.Height * imageSettings.GetThreads());
+							Bitmap large = new Bitmap(frame.Width * imageSettings.GetPixelSize(),
+													  frame.Height * imageSettings.GetPixelSize());
 							scaled.AddLast(large);
-							ImageOps.PixelateInto(frame, large, imageSettings.GetThreads());
+							ImageOps.PixelateInto(frame, large, imageSettings.GetPixelSize());
 						}
 						if (dialog.FileName.EndsWith(StringTable.DecodedString101())) {
 							int maxWidth = 2048;
@@ -2777,8 +2778,8 @@ namespace App
 							GifEncoder encoder = new GifEncoder();
 							encoder.Start(dialog.FileName);
 							encoder.SetTransparent(document.TransparentKeyColor());
-							encoder.SetRepeat(imageSettings.GetMinimumLevel());
-							encoder.SetDelay(imageSettings.GetPort());
+							encoder.SetRepeat(imageSettings.GetRepeat());
+							encoder.SetDelay(imageSettings.GetFrameDelay());
 							// Dispose mode 2 is passed to the encoder for every frame, together
 							// with the key color set as transparent above.
 							encoder.SetDispose(2);
@@ -2849,52 +2850,52 @@ namespace App
 
 		private void PointerToolClick(object sender, EventArgs e)
 		{
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice1);
+			modeMenu.SelectMode(ModeMenu.MenuMode.Pointer);
 		}
 
-		private void BrushToolClick(object sender, EventArgs e)
+		private void ArcToolClick(object sender, EventArgs e)
 		{
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice2);
-		}
-
-		private void LineToolClick(object sender, EventArgs e)
-		{
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice3);
+			modeMenu.SelectMode(ModeMenu.MenuMode.Arc);
 		}
 
 		private void RectangleToolClick(object sender, EventArgs e)
 		{
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice4);
+			modeMenu.SelectMode(ModeMenu.MenuMode.Rectangle);
+		}
+
+		private void EllipseToolClick(object sender, EventArgs e)
+		{
+			modeMenu.SelectMode(ModeMenu.MenuMode.Ellipse);
 		}
 
 		private void ColorPickToolClick(object sender, EventArgs e)
 		{
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice5);
+			modeMenu.SelectMode(ModeMenu.MenuMode.ColorPick);
 		}
 
 		private void FillToolClick(object sender, EventArgs e)
 		{
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice6);
+			modeMenu.SelectMode(ModeMenu.MenuMode.Fill);
 		}
 
-		private void MagicWandToolClick(object sender, EventArgs e)
+		private void OutlineFillToolClick(object sender, EventArgs e)
 		{
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice7);
+			modeMenu.SelectMode(ModeMenu.MenuMode.OutlineFill);
 		}
 
 		private void SelectToolClick(object sender, EventArgs e)
 		{
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice9);
+			modeMenu.SelectMode(ModeMenu.MenuMode.Select);
 		}
 
-		private void CloneToolClick(object sender, EventArgs e)
+		private void ReplaceColorToolClick(object sender, EventArgs e)
 		{
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice10);
+			modeMenu.SelectMode(ModeMenu.MenuMode.ReplaceColor);
 		}
 
 		private void SmudgeToolClick(object sender, EventArgs e)
 		{
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice11);
+			modeMenu.SelectMode(ModeMenu.MenuMode.Smudge);
 		}
 
 		private void MirrorReferenceClick(object sender, EventArgs e)
@@ -3098,7 +3099,7 @@ namespace App
 		private void PasteAsSelectionClick(object sender, EventArgs e)
 		{
 			if (busy) return;
-			modeMenu.SelectMode(ModeMenu.MenuMode.Choice9);
+			modeMenu.SelectMode(ModeMenu.MenuMode.Select);
 			Image image = Clipboard.GetImage();
 			if (image == null) return;
 			Bitmap pasted = (Bitmap)document.ExtractSubImageKeyed(image, new Rectangle(0, 0, image.Width, image.Height));
@@ -3233,16 +3234,16 @@ namespace App
 			selectionLabel = new ToolStripStatusLabel();
 			toolStrip = new ToolStrip();
 			pointerToolButton = new ToolStripButton();
-			brushToolButton = new ToolStripButton();
-			lineToolButton = new ToolStripButton();
+			arcToolButton = new ToolStripButton();
 			rectangleToolButton = new ToolStripButton();
+			ellipseToolButton = new ToolStripButton();
 			toolSeparatorOne = new ToolStripSeparator();
 			colorPickToolButton = new ToolStripButton();
 			fillToolButton = new ToolStripButton();
-			magicWandToolButton = new ToolStripButton();
+			outlineFillToolButton = new ToolStripButton();
 			toolSeparatorTwo = new ToolStripSeparator();
 			selectToolButton = new ToolStripButton();
-			cloneToolButton = new ToolStripButton();
+			replaceColorToolButton = new ToolStripButton();
 			smudgeToolButton = new ToolStripButton();
 			brushSizeButton = new ToolStripDropDownButton();
 			brushSizeOneMenuItem = new ToolStripMenuItem();
@@ -3698,9 +3699,9 @@ namespace App
 			// toolStrip
 			//
 			toolStrip.Items.AddRange(new ToolStripItem[] {
-				pointerToolButton, brushToolButton, lineToolButton, rectangleToolButton, toolSeparatorOne,
-				colorPickToolButton, fillToolButton, magicWandToolButton, toolSeparatorTwo, selectToolButton,
-				cloneToolButton, smudgeToolButton, brushSizeButton, progressBar });
+				pointerToolButton, arcToolButton, rectangleToolButton, ellipseToolButton, toolSeparatorOne,
+				colorPickToolButton, fillToolButton, outlineFillToolButton, toolSeparatorTwo, selectToolButton,
+				replaceColorToolButton, smudgeToolButton, brushSizeButton, progressBar });
 			toolStrip.Location = new Point(0, 28);
 			toolStrip.Name = StringTable.DecodedString225();
 			toolStrip.Size = new Size(752, 25);
@@ -3720,38 +3721,38 @@ namespace App
 			pointerToolButton.ToolTipText = StringTable.DecodedString229();
 			pointerToolButton.Click += new EventHandler(PointerToolClick);
 			//
-			// brushToolButton
+			// arcToolButton
 			//
-			brushToolButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
-			brushToolButton.Image = (Image)resources.GetObject(StringTable.DecodedString230());
-			brushToolButton.ImageTransparentColor = Color.Magenta;
-			brushToolButton.Name = StringTable.DecodedString231();
-			brushToolButton.Size = new Size(23, 22);
-			brushToolButton.Text = StringTable.DecodedString232();
-			brushToolButton.ToolTipText = StringTable.DecodedString233();
-			brushToolButton.Click += new EventHandler(BrushToolClick);
-			//
-			// lineToolButton
-			//
-			lineToolButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
-			lineToolButton.Image = (Image)resources.GetObject(StringTable.DecodedString234());
-			lineToolButton.ImageTransparentColor = Color.Magenta;
-			lineToolButton.Name = StringTable.DecodedString235();
-			lineToolButton.Size = new Size(23, 22);
-			lineToolButton.Text = StringTable.DecodedString236();
-			lineToolButton.ToolTipText = StringTable.DecodedString237();
-			lineToolButton.Click += new EventHandler(LineToolClick);
+			arcToolButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			arcToolButton.Image = (Image)resources.GetObject(StringTable.DecodedString230());
+			arcToolButton.ImageTransparentColor = Color.Magenta;
+			arcToolButton.Name = StringTable.DecodedString231();
+			arcToolButton.Size = new Size(23, 22);
+			arcToolButton.Text = StringTable.DecodedString232();
+			arcToolButton.ToolTipText = StringTable.DecodedString233();
+			arcToolButton.Click += new EventHandler(ArcToolClick);
 			//
 			// rectangleToolButton
 			//
 			rectangleToolButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
-			rectangleToolButton.Image = (Image)resources.GetObject(StringTable.DecodedString238());
+			rectangleToolButton.Image = (Image)resources.GetObject(StringTable.DecodedString234());
 			rectangleToolButton.ImageTransparentColor = Color.Magenta;
-			rectangleToolButton.Name = StringTable.DecodedString239();
+			rectangleToolButton.Name = StringTable.DecodedString235();
 			rectangleToolButton.Size = new Size(23, 22);
-			rectangleToolButton.Text = StringTable.DecodedString240();
-			rectangleToolButton.ToolTipText = StringTable.DecodedString241();
+			rectangleToolButton.Text = StringTable.DecodedString236();
+			rectangleToolButton.ToolTipText = StringTable.DecodedString237();
 			rectangleToolButton.Click += new EventHandler(RectangleToolClick);
+			//
+			// ellipseToolButton
+			//
+			ellipseToolButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			ellipseToolButton.Image = (Image)resources.GetObject(StringTable.DecodedString238());
+			ellipseToolButton.ImageTransparentColor = Color.Magenta;
+			ellipseToolButton.Name = StringTable.DecodedString239();
+			ellipseToolButton.Size = new Size(23, 22);
+			ellipseToolButton.Text = StringTable.DecodedString240();
+			ellipseToolButton.ToolTipText = StringTable.DecodedString241();
+			ellipseToolButton.Click += new EventHandler(EllipseToolClick);
 			//
 			// toolSeparatorOne
 			//
@@ -3780,16 +3781,16 @@ namespace App
 			fillToolButton.ToolTipText = StringTable.DecodedString250();
 			fillToolButton.Click += new EventHandler(FillToolClick);
 			//
-			// magicWandToolButton
+			// outlineFillToolButton
 			//
-			magicWandToolButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
-			magicWandToolButton.Image = (Image)resources.GetObject(StringTable.DecodedString251());
-			magicWandToolButton.ImageTransparentColor = Color.Magenta;
-			magicWandToolButton.Name = StringTable.DecodedString252();
-			magicWandToolButton.Size = new Size(23, 22);
-			magicWandToolButton.Text = StringTable.DecodedString253();
-			magicWandToolButton.ToolTipText = StringTable.DecodedString254();
-			magicWandToolButton.Click += new EventHandler(MagicWandToolClick);
+			outlineFillToolButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			outlineFillToolButton.Image = (Image)resources.GetObject(StringTable.DecodedString251());
+			outlineFillToolButton.ImageTransparentColor = Color.Magenta;
+			outlineFillToolButton.Name = StringTable.DecodedString252();
+			outlineFillToolButton.Size = new Size(23, 22);
+			outlineFillToolButton.Text = StringTable.DecodedString253();
+			outlineFillToolButton.ToolTipText = StringTable.DecodedString254();
+			outlineFillToolButton.Click += new EventHandler(OutlineFillToolClick);
 			//
 			// toolSeparatorTwo
 			//
@@ -3807,16 +3808,16 @@ namespace App
 			selectToolButton.ToolTipText = StringTable.DecodedString259();
 			selectToolButton.Click += new EventHandler(SelectToolClick);
 			//
-			// cloneToolButton
+			// replaceColorToolButton
 			//
-			cloneToolButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
-			cloneToolButton.Image = (Image)resources.GetObject(StringTable.DecodedString260());
-			cloneToolButton.ImageTransparentColor = Color.Magenta;
-			cloneToolButton.Name = StringTable.DecodedString261();
-			cloneToolButton.Size = new Size(23, 22);
-			cloneToolButton.Text = StringTable.DecodedString261();
-			cloneToolButton.ToolTipText = StringTable.DecodedString262();
-			cloneToolButton.Click += new EventHandler(CloneToolClick);
+			replaceColorToolButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			replaceColorToolButton.Image = (Image)resources.GetObject(StringTable.DecodedString260());
+			replaceColorToolButton.ImageTransparentColor = Color.Magenta;
+			replaceColorToolButton.Name = StringTable.DecodedString261();
+			replaceColorToolButton.Size = new Size(23, 22);
+			replaceColorToolButton.Text = StringTable.DecodedString261();
+			replaceColorToolButton.ToolTipText = StringTable.DecodedString262();
+			replaceColorToolButton.Click += new EventHandler(ReplaceColorToolClick);
 			//
 			// smudgeToolButton
 			//

@@ -9,7 +9,7 @@ namespace App
         {
             this.owner = owner;
             // The pointer tool is the starting mode.
-            this.mode = MenuMode.Choice1;
+            this.mode = MenuMode.Pointer;
             this.SelectMode(this.mode);
         }
 
@@ -20,46 +20,46 @@ namespace App
         {
             this.mode = mode;
             this.owner.pointerToolButton.Checked = false;
-            this.owner.brushToolButton.Checked = false;
-            this.owner.lineToolButton.Checked = false;
+            this.owner.arcToolButton.Checked = false;
             this.owner.rectangleToolButton.Checked = false;
+            this.owner.ellipseToolButton.Checked = false;
             this.owner.colorPickToolButton.Checked = false;
             this.owner.fillToolButton.Checked = false;
-            this.owner.magicWandToolButton.Checked = false;
+            this.owner.outlineFillToolButton.Checked = false;
             this.owner.selectToolButton.Checked = false;
-            this.owner.cloneToolButton.Checked = false;
+            this.owner.replaceColorToolButton.Checked = false;
             this.owner.smudgeToolButton.Checked = false;
-            // Choice8 has no button, so selecting it leaves every tool button unchecked.
+            // Unassigned has no button, so selecting it leaves every tool button unchecked.
             switch (mode)
             {
-            case ModeMenu.MenuMode.Choice1:
+            case ModeMenu.MenuMode.Pointer:
                 this.owner.pointerToolButton.Checked = true;
                 break;
-            case ModeMenu.MenuMode.Choice2:
-                this.owner.brushToolButton.Checked = true;
+            case ModeMenu.MenuMode.Arc:
+                this.owner.arcToolButton.Checked = true;
                 break;
-            case ModeMenu.MenuMode.Choice3:
-                this.owner.lineToolButton.Checked = true;
-                break;
-            case ModeMenu.MenuMode.Choice4:
+            case ModeMenu.MenuMode.Rectangle:
                 this.owner.rectangleToolButton.Checked = true;
                 break;
-            case ModeMenu.MenuMode.Choice5:
+            case ModeMenu.MenuMode.Ellipse:
+                this.owner.ellipseToolButton.Checked = true;
+                break;
+            case ModeMenu.MenuMode.ColorPick:
                 this.owner.colorPickToolButton.Checked = true;
                 break;
-            case ModeMenu.MenuMode.Choice6:
+            case ModeMenu.MenuMode.Fill:
                 this.owner.fillToolButton.Checked = true;
                 break;
-            case ModeMenu.MenuMode.Choice7:
-                this.owner.magicWandToolButton.Checked = true;
+            case ModeMenu.MenuMode.OutlineFill:
+                this.owner.outlineFillToolButton.Checked = true;
                 break;
-            case ModeMenu.MenuMode.Choice9:
+            case ModeMenu.MenuMode.Select:
                 this.owner.selectToolButton.Checked = true;
                 break;
-            case ModeMenu.MenuMode.Choice10:
-                this.owner.cloneToolButton.Checked = true;
+            case ModeMenu.MenuMode.ReplaceColor:
+                this.owner.replaceColorToolButton.Checked = true;
                 break;
-            case ModeMenu.MenuMode.Choice11:
+            case ModeMenu.MenuMode.Smudge:
                 this.owner.smudgeToolButton.Checked = true;
                 break;
             }
@@ -76,17 +76,17 @@ namespace App
         
         public enum MenuMode
         {
-            Choice1,
-            Choice2,
-            Choice3,
-            Choice4,
-            Choice5,
-            Choice6,
-            Choice7,
-            Choice8,
-            Choice9,
-            Choice10,
-            Choice11
+            Pointer,
+            Arc,
+            Rectangle,
+            Ellipse,
+            ColorPick,
+            Fill,
+            OutlineFill,
+            Unassigned,
+            Select,
+            ReplaceColor,
+            Smudge
         }
     }
 }

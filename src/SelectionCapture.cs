@@ -18,7 +18,7 @@ namespace App
         public SelectionCapture(LicenseSettings settings)
         {
             this.captured = false;
-            this.mask = new UndoHistory(settings.GetSampleLimit());
+            this.mask = new UndoHistory(settings.GetUndoLimit());
         }
 
         /// <summary>

@@ -52,11 +52,11 @@ namespace App
             Settings = c_configuration; InitializeComponent();
 
             // set values from configuration
-            textBox2.Text = c_configuration.GetPort().ToString();
-            textBox1.Text = c_configuration.GetMinimumLevel().ToString();
-            textBox3.Text = c_configuration.GetThreads().ToString();
-            checkBox1.Checked = c_configuration.IsEnabled();
-            textBox4.Text = c_configuration.GetSampleLimit().ToString();
+            textBox2.Text = c_configuration.GetFrameDelay().ToString();
+            textBox1.Text = c_configuration.GetRepeat().ToString();
+            textBox3.Text = c_configuration.GetPixelSize().ToString();
+            checkBox1.Checked = c_configuration.IsLineJoining();
+            textBox4.Text = c_configuration.GetUndoLimit().ToString();
             // Shows the name and code passed to the constructor, not the stored license values.
             label7.Text = StringTable.DecodedString323() + name + StringTable.DecodedString324() + code;
             // The stored key and code are prefilled, so saving without editing writes the same
@@ -87,19 +87,19 @@ namespace App
         private void button2_Click(object sender, EventArgs e)
         {
             // validate fields
-            uint f_level, f_port, f_threads, f_limit;
+            uint f_repeat, f_delay, f_pixelSize, f_limit;
             // All four numbers must parse as unsigned and fit in an int before any setting changes;
             // one bad field leaves the configuration untouched.
-            if (UInt32.TryParse(textBox1.Text, out f_level) && UInt32.TryParse(textBox2.Text, out f_port) && UInt32.TryParse(textBox3.Text, out f_threads) && UInt32.TryParse(textBox4.Text, out f_limit)
-                && f_level <= int.MaxValue && f_port <= int.MaxValue && f_threads <= int.MaxValue && f_limit <= int.MaxValue)
+            if (UInt32.TryParse(textBox1.Text, out f_repeat) && UInt32.TryParse(textBox2.Text, out f_delay) && UInt32.TryParse(textBox3.Text, out f_pixelSize) && UInt32.TryParse(textBox4.Text, out f_limit)
+                && f_repeat <= int.MaxValue && f_delay <= int.MaxValue && f_pixelSize <= int.MaxValue && f_limit <= int.MaxValue)
             {
                 // set values
-                Settings.SetMinimumLevel((int)f_level);
-                Settings.SetPort((int)f_port);
-                // SetThreads raises 0 to 1, so a thread count of 0 is saved as 1.
-                Settings.SetThreads((int)f_threads);
-                Settings.SetEnabled(checkBox1.Checked);
-                Settings.SetSampleLimit((int)f_limit);
+                Settings.SetRepeat((int)f_repeat);
+                Settings.SetFrameDelay((int)f_delay);
+                // SetPixelSize raises 0 to 1, so a pixel size of 0 is saved as 1.
+                Settings.SetPixelSize((int)f_pixelSize);
+                Settings.SetLineJoining(checkBox1.Checked);
+                Settings.SetUndoLimit((int)f_limit);
                 
                 // if present activation credentials
                 if (textBox6.Text.Length != 0 && textBox5.Text.Length != 0)

@@ -170,7 +170,7 @@ namespace App {
             bitmaps.AddAfter(bitmaps.First, frame);
             textures.AddAfter(textures.First, new Microsoft.DirectX.Direct3D.Texture(this.GraphicsDevice, frame, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed));
             this.AltTextureRows[this.RowIndex].AddAfter(this.AltTextureRows[this.RowIndex].First, new Microsoft.DirectX.Direct3D.Texture(this.GraphicsDevice, frame, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed));
-            UndoHistory history = new UndoHistory(settings.GetSampleLimit());
+            UndoHistory history = new UndoHistory(settings.GetUndoLimit());
             this.FrameData[this.RowIndex].AddAfter(this.FrameData[this.RowIndex].First, history);
         }
 
@@ -264,7 +264,7 @@ namespace App {
                 // extracted alternate image is not kept.
                 this.ExtractSubImage(altSheet, new System.Drawing.Rectangle(x, 0, frameWidth, frameHeight)).Dispose();
                 altTextures.AddLast(new Microsoft.DirectX.Direct3D.Texture(device, bitmaps.Last.Value, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed));
-                UndoHistory history = new UndoHistory(settings.GetSampleLimit());
+                UndoHistory history = new UndoHistory(settings.GetUndoLimit());
                 histories.AddLast(history);
             }
 
@@ -472,7 +472,7 @@ namespace App {
                     this.BitmapRows[row].AddLast(frame);
                     this.TextureRows[row].AddLast(new Microsoft.DirectX.Direct3D.Texture(this.GraphicsDevice, frame, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed));
                     this.AltTextureRows[row].AddLast(new Microsoft.DirectX.Direct3D.Texture(this.GraphicsDevice, frame, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed));
-                    UndoHistory history = new UndoHistory(settings.GetSampleLimit());
+                    UndoHistory history = new UndoHistory(settings.GetUndoLimit());
                     this.FrameData[row].AddLast(history);
                 }
             }

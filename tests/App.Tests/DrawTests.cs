@@ -41,7 +41,7 @@ namespace App.Tests
                 editor.Drag(MouseButtons.Left, new Point(2, 10), new Point(8, 10));
                 Assert.Equal(0, Editor.Pixel(5, 10));
 
-                editor.Form.imageSettings.SetEnabled(true);
+                editor.Form.imageSettings.SetLineJoining(true);
                 editor.Drag(MouseButtons.Left, new Point(2, 20), new Point(8, 20));
                 for (int x = 2; x <= 8; x++)
                 {

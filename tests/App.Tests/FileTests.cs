@@ -182,7 +182,7 @@ namespace App.Tests
                 editor.Key(Keys.N);
                 Editor.Frame.SetPixel(1, 1, Color.Red);
                 Editor.Document.BitmapRows[0].Last.Value.SetPixel(0, 0, Color.Blue);
-                editor.Form.imageSettings.SetThreads(2);
+                editor.Form.imageSettings.SetPixelSize(2);
                 using (Bitmap sheet = new Bitmap(Export(editor, "sheet.png")))
                 {
                     Assert.Equal(new Size(128, 64), sheet.Size);
@@ -190,7 +190,7 @@ namespace App.Tests
                     Assert.Equal(0, sheet.GetPixel(4, 4).A);
                     Assert.Equal(Blue, sheet.GetPixel(65, 1).ToArgb());
                 }
-                editor.Form.imageSettings.SetThreads(1);
+                editor.Form.imageSettings.SetPixelSize(1);
                 string bmp = Export(editor, "sheet.bmp");
                 Assert.Equal("BM", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(bmp), 0, 2));
                 using (Bitmap sheet = new Bitmap(bmp))
@@ -221,8 +221,8 @@ namespace App.Tests
                 editor.Click("New32Click");
                 editor.Key(Keys.N);
                 Editor.Frame.SetPixel(1, 1, Color.Red);
-                editor.Form.imageSettings.SetPort(120);
-                editor.Form.imageSettings.SetMinimumLevel(0);
+                editor.Form.imageSettings.SetFrameDelay(120);
+                editor.Form.imageSettings.SetRepeat(0);
                 string path = Export(editor, "moving.gif");
                 using (var gif = SixLabors.ImageSharp.Image.Load<Rgba32>(path))
                 {

@@ -51,7 +51,7 @@ namespace App.Tests
             {
                 Walls();
                 editor.Palette.SelectedSwatch = 2;
-                editor.Click("MagicWandToolClick");
+                editor.Click("OutlineFillToolClick");
                 editor.Mouse("MainForm_MouseClick", MouseButtons.Left, 20, 20);
                 Assert.Equal(Red, Editor.Pixel(11, 20));
                 Assert.Equal(Red, Editor.Pixel(29, 20));
@@ -77,7 +77,7 @@ namespace App.Tests
                 Editor.Frame.SetPixel(40, 50, Color.Blue);
                 Editor.Frame.SetPixel(2, 2, Color.Black);
                 editor.Palette.SelectedSwatch = 2;
-                editor.Click("CloneToolClick");
+                editor.Click("ReplaceColorToolClick");
                 editor.Mouse("MainForm_MouseClick", MouseButtons.Left, 1, 1);
                 Assert.Equal(Red, Editor.Pixel(1, 1));
                 Assert.Equal(Red, Editor.Pixel(40, 50));

@@ -34,11 +34,11 @@ namespace App.Tests
                 });
                 editor.Click("RegisterClick");
                 LicenseSettings settings = new LicenseSettings();
-                Assert.Equal(3, settings.GetMinimumLevel());
-                Assert.Equal(150, settings.GetPort());
-                Assert.Equal(1, settings.GetThreads());
-                Assert.Equal(4000, settings.GetSampleLimit());
-                Assert.True(settings.IsEnabled());
+                Assert.Equal(3, settings.GetRepeat());
+                Assert.Equal(150, settings.GetFrameDelay());
+                Assert.Equal(1, settings.GetPixelSize());
+                Assert.Equal(4000, settings.GetUndoLimit());
+                Assert.True(settings.IsLineJoining());
                 Assert.Equal("Tester", settings.GetLicenseKey());
                 Assert.Equal("0123456789ABCDEF", settings.GetLicenseCode());
                 Assert.False(settings.IsLicenseValid());
@@ -51,7 +51,7 @@ namespace App.Tests
             using (Editor editor = new Editor())
             {
                 SettingsForm form = new SettingsForm(editor.Form.imageSettings, "", "");
-                int port = editor.Form.imageSettings.GetPort();
+                int port = editor.Form.imageSettings.GetFrameDelay();
                 foreach (string bad in new[] { "", "x", "-1", "3000000000" })
                 {
                     Type(form, "0", bad, "1", "100", "", "");
@@ -59,8 +59,8 @@ namespace App.Tests
                     Dialogs.Press("Ok");
                     Fields.Call(form, "button2_Click", null, EventArgs.Empty);
                     Assert.Equal(shown + 1, Dialogs.Shown);
-                    Assert.Equal(port, editor.Form.imageSettings.GetPort());
-                    Assert.Equal(port, new LicenseSettings().GetPort());
+                    Assert.Equal(port, editor.Form.imageSettings.GetFrameDelay());
+                    Assert.Equal(port, new LicenseSettings().GetFrameDelay());
                 }
                 form.Dispose();
             }
@@ -72,11 +72,11 @@ namespace App.Tests
             TestEnvironment.Touch();
             Registry.CurrentUser.DeleteSubKeyTree("Software\\" + Localization.StringTable.DecodedString48(), false);
             LicenseSettings settings = new LicenseSettings();
-            Assert.Equal(0, settings.GetMinimumLevel());
-            Assert.Equal(80, settings.GetPort());
-            Assert.Equal(1, settings.GetThreads());
-            Assert.False(settings.IsEnabled());
-            Assert.Equal(250000, settings.GetSampleLimit());
+            Assert.Equal(0, settings.GetRepeat());
+            Assert.Equal(80, settings.GetFrameDelay());
+            Assert.Equal(1, settings.GetPixelSize());
+            Assert.False(settings.IsLineJoining());
+            Assert.Equal(250000, settings.GetUndoLimit());
             Assert.Equal("", settings.GetLicenseKey());
             using (RegistryKey key = Store())
             {

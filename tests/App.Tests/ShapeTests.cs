@@ -14,7 +14,7 @@ namespace App.Tests
             using (Editor editor = new Editor())
             {
                 editor.Palette.SelectedSwatch = 2;
-                editor.Click("BrushToolClick");
+                editor.Click("ArcToolClick");
                 editor.Drag(MouseButtons.Left, new Point(5, 10), new Point(25, 10));
                 Assert.Equal(21, DrawTests.Painted(new Rectangle(0, 10, 64, 1)));
 
@@ -37,7 +37,7 @@ namespace App.Tests
             using (Editor editor = new Editor())
             {
                 editor.Palette.SelectedSwatch = 2;
-                editor.Click("LineToolClick");
+                editor.Click("RectangleToolClick");
                 editor.Drag(MouseButtons.Left, new Point(10, 10), new Point(20, 16));
                 Assert.Equal(Red, Editor.Pixel(10, 10));
                 Assert.Equal(Red, Editor.Pixel(20, 16));
@@ -62,7 +62,7 @@ namespace App.Tests
             using (Editor editor = new Editor())
             {
                 editor.Palette.SelectedSwatch = 2;
-                editor.Click("RectangleToolClick");
+                editor.Click("EllipseToolClick");
                 editor.Drag(MouseButtons.Left, new Point(20, 20), new Point(30, 25));
                 Assert.Equal(0, Editor.Pixel(20, 20));
                 Assert.Equal(Red, Editor.Pixel(30, 20));
