@@ -65,7 +65,7 @@ namespace App
 			foreach ( Bitmap bitmap in bitmaps )
 			{
 				BitmapData Data = ImageOps.LockBitsSafe( bitmap, ImageLockMode.ReadOnly );
-				textures.AddLast( ImageOps.RenderRotatedTexture( device, Data, bitmap.Width, bitmap.Height, scale, scale, 1.0, 1.0, 0, 0 ) );
+				textures.AddLast( ImageOps.RenderScaledTexture( device, Data, bitmap.Width, bitmap.Height, scale, scale, 1.0, 1.0, 0, 0 ) );
 				// Every bitmap is unlocked after its texture is built, so the next rebuild can
 				// lock it again.
 				ImageOps.UnlockBitmap( bitmap, Data );

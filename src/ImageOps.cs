@@ -341,20 +341,20 @@ namespace App
         /// <summary>
         /// Creates a texture to use as sprite from any given bitmap
         /// </summary>
-        public static unsafe Texture RenderRotatedTexture(Device device, BitmapData image, int width, int height, double scaleX, double scaleY, double shearX, double shearY, int centerWidth, int centerHeight)
+        public static unsafe Texture RenderScaledTexture(Device device, BitmapData image, int width, int height, double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY)
         {
-            // The texture is sized by scale alone. The loops start at the center offset and read
-            // only pixels with x < width and y < height, so the center offset shifts which source
+            // The texture is sized by zoom alone. The loops start at the scroll offset and read
+            // only pixels with x < width and y < height, so the scroll offset shifts which source
             // pixels are drawn.
-            int max_Width = (int)(width * scaleX);
-            int max_Height = (int)(height * scaleY);
+            int max_Width = (int)(width * zoomX);
+            int max_Height = (int)(height * zoomY);
             Texture t = new Texture(device, max_Width, max_Height, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
             IntPtr pixelData = t.LockRectangle(0, LockFlags.None).InternalDataPointer;
-            for (int x = centerWidth; x < width + centerWidth; x++)
+            for (int x = scrollX; x < width + scrollX; x++)
             {
-                for (int y = centerHeight; y < height + centerHeight; y++)
+                for (int y = scrollY; y < height + scrollY; y++)
                 {
-                    System.Drawing.Rectangle rect = LayoutHelper.ComputeRectangle(x, y, centerWidth, centerHeight, scaleX, scaleY, shearX, shearY);
+                    System.Drawing.Rectangle rect = LayoutHelper.ComputeRectangle(x, y, scrollX, scrollY, zoomX, zoomY, scaleX, scaleY);
                     if (rect.Width + rect.X > max_Width)
                     {
                         // Shrinks a rectangle that runs past the right edge so that it ends at
@@ -378,12 +378,12 @@ namespace App
         /// Creates a texture with a one pixel border to work as sheet when editing.
         /// Returns null if it would be larger than 4096 pixels on a side.
         /// </summary>
-        public static unsafe Texture CreateTransformedTexture(Device device, BitmapData image, int width, int height, double scaleX, double scaleY, double shearX, double shearY)
+        public static unsafe Texture CreateTransformedTexture(Device device, BitmapData image, int width, int height, double zoomX, double zoomY, double scaleX, double scaleY)
         {
             // The 2 adds a one-pixel border on each side, and every rectangle below is shifted by
             // 1 into that border.
-            int max_Width = (int)Math.Ceiling(width * scaleX * shearX) + 2;
-            int max_Height = (int)Math.Ceiling(height * scaleY * shearY) + 2;
+            int max_Width = (int)Math.Ceiling(width * zoomX * scaleX) + 2;
+            int max_Height = (int)Math.Ceiling(height * zoomY * scaleY) + 2;
             if (max_Width > 4096 || max_Height > 4096)
             {
                 return null;
@@ -394,7 +394,7 @@ namespace App
             {
                 for (int y = 0; y < height; y++)
                 {
-                    System.Drawing.Rectangle rect = LayoutHelper.ComputeRectangle(x, y, 0, 0, scaleX, scaleY, shearX, shearY);
+                    System.Drawing.Rectangle rect = LayoutHelper.ComputeRectangle(x, y, 0, 0, zoomX, zoomY, scaleX, scaleY);
                     rect.X += 1;
                     rect.Y += 1;
                     if (rect.X + rect.Width >= max_Width)
@@ -415,21 +415,21 @@ namespace App
             return t;
         }
         /// <summary>
-        /// Creates a texture from the bitmap, placing each pixel relative to the given center
+        /// Creates a texture from the bitmap, placing each pixel relative to the given scroll offset
         /// </summary>
-        public static unsafe Texture CreateOffsetTexture(Device device, BitmapData image, int width, int height, double scaleX, double scaleY, double shearX, double shearY, int centerWidth, int centerHeight, int baselineWidth, int baselineHeight)
+        public static unsafe Texture CreateOffsetTexture(Device device, BitmapData image, int width, int height, double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY, int baselineWidth, int baselineHeight)
         {
             // Rectangles are checked only against the right and bottom edges, so the layout must
             // keep X and Y non-negative.
-            int max_Width = (int)(width * scaleX * shearX);
-            int max_Height = (int)(height * scaleY * shearY);
+            int max_Width = (int)(width * zoomX * scaleX);
+            int max_Height = (int)(height * zoomY * scaleY);
             Texture t = new Texture(device, max_Width, max_Height, 1, Usage.None, Format.A8R8G8B8, Pool.Managed);
             IntPtr pixels = t.LockRectangle(0, LockFlags.None).InternalDataPointer;
             for (int x = 0; x < width; x++)
             {
                 for (int y = 0; y < height; y++)
                 {
-                    System.Drawing.Rectangle rect = LayoutHelper.ComputeRectangle(x, y, centerWidth, centerHeight, scaleX, scaleY, shearX, shearY);
+                    System.Drawing.Rectangle rect = LayoutHelper.ComputeRectangle(x, y, scrollX, scrollY, zoomX, zoomY, scaleX, scaleY);
                     if (rect.X + rect.Width <= max_Width && rect.Y + rect.Height <= max_Height)
                     {
                         FillRegionWithObserver(rect, pixels, max_Width, max_Height, ReadPixelFromData(x, y, width, height, image), null);
@@ -672,7 +672,7 @@ namespace App
             /// match. Returns early when the colors are equal, since the fill would otherwise
             /// re-queue its own output forever.
             /// </summary>
-            public static void ScanlineFloodFill(UndoHistory command, Bitmap image, int x, int y, int desiredColor, int filledColor, double scaleX, double scaleY, double shearX, double shearY, int centerWidth, int centerHeight, ToolStripProgressBar bar, System.Drawing.Rectangle updatable)
+            public static void ScanlineFloodFill(UndoHistory command, Bitmap image, int x, int y, int desiredColor, int filledColor, double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY, ToolStripProgressBar bar, System.Drawing.Rectangle updatable)
         {
             if (desiredColor == filledColor)
             {
@@ -729,7 +729,7 @@ namespace App
         /// mode. It records the run's end pixels in lastbits and, after the main pass, restores the
         /// grouped pixels and repaints only the recorded ones as a separate undo group.
         /// </summary>
-        public static void FloodFillByMode(FillConnectivity mode, UndoHistory Command, Bitmap bmp, int x, int y, int desiredColor, int filledColor, double scaleX, double scaleY, double shearX, double shearY, int centerWidth, int centerHeight, ToolStripProgressBar bar, Rectangle updatable)
+        public static void FloodFillByMode(FillConnectivity mode, UndoHistory Command, Bitmap bmp, int x, int y, int desiredColor, int filledColor, double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY, ToolStripProgressBar bar, Rectangle updatable)
         {
             if (desiredColor == filledColor)
             {

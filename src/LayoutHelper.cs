@@ -10,17 +10,17 @@ namespace App
 		public const int LargeGap = 75;
 
 		/// <summary>
-		/// The position is scale * size * (stWidth - source_width); the size is rounded up so it
-		/// never falls short, e.g. 1.5 * 3 = 4.5 gives 5.
+		/// The position is zoom * scale * (x - scrollX); the size is rounded up so it never falls
+		/// short, e.g. 1.5 * 3 = 4.5 gives 5.
 		/// </summary>
-		public static Rectangle ComputeRectangle(int stWidth, int stHeight, int source_width, int source_height, double spriteWidth, double spriteHeight, double width, double height)
+		public static Rectangle ComputeRectangle(int x, int y, int scrollX, int scrollY, double zoomX, double zoomY, double scaleX, double scaleY)
 		{
-			int newWidth = (int)(spriteWidth * width * (stWidth - source_width));
-			int newHeight = (int)(spriteHeight * height * (stHeight - source_height));
-			int newNewWidth = (int)Math.Ceiling(spriteWidth * width);
-			int newNewHeight = (int)Math.Ceiling(spriteHeight * height);
+			int left = (int)(zoomX * scaleX * (x - scrollX));
+			int top = (int)(zoomY * scaleY * (y - scrollY));
+			int width = (int)Math.Ceiling(zoomX * scaleX);
+			int height = (int)Math.Ceiling(zoomY * scaleY);
 
-			return new Rectangle(newWidth, newHeight, newNewWidth, newNewHeight);
+			return new Rectangle(left, top, width, height);
 		}
 	}
 }

@@ -130,7 +130,7 @@ namespace App
 		private ToolStripStatusLabel referenceLabel;
 		private ToolStripStatusLabel modifierLabel;
 		private ToolStripStatusLabel selectionLabel;
-		private ToolStripMenuItem replaceFrameMenuItem;
+		private ToolStripMenuItem removeFrameMenuItem;
 		private ToolStrip toolStrip;
 		public ToolStripButton pointerToolButton;
 		public ToolStripButton arcToolButton;
@@ -142,7 +142,7 @@ namespace App
 		public ToolStripButton rectangleToolButton;
 		public ToolStripButton ellipseToolButton;
 		public ToolStripButton selectToolButton;
-		private ToolStripMenuItem mirrorReferenceMenuItem;
+		private ToolStripMenuItem resampleReferenceMenuItem;
 		private ToolStripMenuItem selectionMenu;
 		private ToolStripMenuItem selectAllMenuItem;
 		private ToolStripMenuItem commitSelectionMenuItem;
@@ -228,7 +228,7 @@ namespace App
 			positionLabel.Text = StringTable.DecodedString42();
 		}
 
-		public void ShowToolPalette()
+		public void ShowOverlay()
 		{
 			if (overlay == null || overlay.IsDisposed)
 			{
@@ -272,7 +272,7 @@ namespace App
 									   canvasWidth, canvasHeight, 0f, 0f);
 			document.BuildBorderTextures(document.TransparentKeyColor());
 			animation = new AnimatedSprite(device, document, true);
-			ShowToolPalette();
+			ShowOverlay();
 			palette = new PaletteEditor(device, 0, 75, 35, 320, this);
 			// The table step is a quarter turn divided by twice the longer canvas side. For
 			// example, a 64-pixel side gives π/256 per entry.
@@ -327,7 +327,7 @@ namespace App
 					}
 					// This recreates the preview window if it was closed, because Tick is called
 					// on it next.
-					ShowToolPalette();
+					ShowOverlay();
 					overlay.Tick(time);
 
 					// Stroke that is being drawn
@@ -475,7 +475,7 @@ namespace App
 			document.RebuildTextures(document.TransparentKeyColor());
 			document.StartFrame = document.BitmapRows[0].First;
 			document.StartTexture = document.TextureRows[0].First;
-			ShowToolPalette();
+			ShowOverlay();
 			overlay.Render(document);
 			LinkedList<UndoHistory> histories = new LinkedList<UndoHistory>();
 			// Each frame's undo history is limited by the undo limit from the settings.
@@ -836,7 +836,7 @@ namespace App
 				ImageOps.UnlockBitmap(bitmap, data);
 				ImageOps.UnlockTexture(altTexture);
 				ImageOps.UnlockTexture(texture);
-				ShowToolPalette();
+				ShowOverlay();
 				overlay.Render(document);
 				return;
 			}
@@ -849,7 +849,7 @@ namespace App
 			ImageOps.UnlockBitmap(preview, previewData);
 			capture.BuildTexture(zoomX, zoomY, device, document.TransparentKeyColor(), scaleX, scaleY,
 								 scrollX, scrollY, canvasWidth, canvasHeight, document.GetCurrentColor());
-			ShowToolPalette();
+			ShowOverlay();
 			overlay.Render(document);
 		}
 
@@ -882,7 +882,7 @@ namespace App
 				ImageOps.UnlockBitmap(bitmap, data);
 				ImageOps.UnlockTexture(altTexture);
 				ImageOps.UnlockTexture(texture);
-				ShowToolPalette();
+				ShowOverlay();
 				overlay.Render(document);
 				return;
 			}
@@ -901,7 +901,7 @@ namespace App
 			ImageOps.UnlockBitmap(preview, previewData);
 			capture.BuildTexture(zoomX, zoomY, device, document.TransparentKeyColor(), scaleX, scaleY,
 								 scrollX, scrollY, canvasWidth, canvasHeight, document.GetCurrentColor());
-			ShowToolPalette();
+			ShowOverlay();
 			overlay.Render(document);
 		}
 
@@ -1092,7 +1092,7 @@ namespace App
 				ImageOps.UnlockBitmap(pasted, source);
 				ImageOps.UnlockBitmap(frame, target);
 				document.RebuildTextures(document.TransparentKeyColor());
-				ShowToolPalette();
+				ShowOverlay();
 				overlay.Render(document);
 				document.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
 			}
@@ -1101,7 +1101,7 @@ namespace App
 		private void AddFrame()
 		{
 			document.AddFrame(imageSettings);
-			ShowToolPalette();
+			ShowOverlay();
 			overlay.Render(document);
 		}
 
@@ -1118,7 +1118,7 @@ namespace App
 				selectionLabel.Text = StringTable.DecodedString75();
 				selectionLabel.BackColor = Color.Red;
 				document.RebuildTextures(document.TransparentKeyColor());
-				ShowToolPalette();
+				ShowOverlay();
 				overlay.Render(document);
 				document.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
 			}
@@ -1142,7 +1142,7 @@ namespace App
 		{
 			uiActive = true;
 			animation.SetPlaying(uiActive);
-			ShowToolPalette();
+			ShowOverlay();
 			overlay.Show();
 		}
 
@@ -1225,7 +1225,7 @@ namespace App
 			capture.Reset();
 			selectionLabel.Text = StringTable.DecodedString41();
 			selectionLabel.BackColor = Control.DefaultBackColor;
-			ShowToolPalette();
+			ShowOverlay();
 			overlay.Render(document);
 		}
 
@@ -1574,7 +1574,7 @@ namespace App
 						document.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
 						capture.BuildTexture(zoomX, zoomY, device, document.TransparentKeyColor(), scaleX, scaleY,
 											 scrollX, scrollY, canvasWidth, canvasHeight, document.GetCurrentColor());
-						ShowToolPalette();
+						ShowOverlay();
 						overlay.Render(document);
 						return;
 					}
@@ -1616,7 +1616,7 @@ namespace App
 						document.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
 						capture.BuildTexture(zoomX, zoomY, device, document.TransparentKeyColor(), scaleX, scaleY,
 											 scrollX, scrollY, canvasWidth, canvasHeight, document.GetCurrentColor());
-						ShowToolPalette();
+						ShowOverlay();
 						overlay.Render(document);
 						return;
 					}
@@ -1627,7 +1627,7 @@ namespace App
 					if (modeMenu.GetMode() == ModeMenu.MenuMode.ReplaceColor) {
 						UndoHistory history = document.FrameData[0].First.Value;
 						ReplaceColorEverywhere(x, y, e, history);
-						ShowToolPalette();
+						ShowOverlay();
 						overlay.Render(document);
 						return;
 					}
@@ -2233,7 +2233,7 @@ namespace App
 			ImageOps.UnlockTexture(altTexture);
 			ImageOps.UnlockTexture(texture);
 			ImageOps.UnlockBitmap(bitmap, data);
-			ShowToolPalette();
+			ShowOverlay();
 			overlay.Render(document);
 			// The group is closed only if at least one pixel changed.
 			if (grouped) {
@@ -2281,7 +2281,7 @@ namespace App
 						selectionLabel.Text = StringTable.DecodedString75();
 						selectionLabel.BackColor = Color.Red;
 						document.RebuildTextures(document.TransparentKeyColor());
-						ShowToolPalette();
+						ShowOverlay();
 						overlay.Render(document);
 						document.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
 						strokePoints.Clear();
@@ -2296,7 +2296,7 @@ namespace App
 						UndoHistory history = document.FrameData[0].First.Value;
 						history.EndGroup();
 						smudgeGroupOpen = false;
-						ShowToolPalette();
+						ShowOverlay();
 						overlay.Render(document);
 					}
 				} else if (modeMenu.GetMode() == ModeMenu.MenuMode.ReplaceColor ||
@@ -2613,7 +2613,7 @@ namespace App
 							document.StartFrame = document.BitmapRows[0].First;
 							document.StartTexture = document.TextureRows[0].First;
 							document.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
-							ShowToolPalette();
+							ShowOverlay();
 							overlay.Render(document);
 						} else {
 							MessageBox.Show(StringTable.DecodedString100());
@@ -2636,7 +2636,7 @@ namespace App
 						document.StartFrame = document.BitmapRows[0].First;
 						document.StartTexture = document.TextureRows[0].First;
 						document.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
-						ShowToolPalette();
+						ShowOverlay();
 						overlay.Render(document);
 					} else if (dialog.FileName.EndsWith(StringTable.DecodedString102())) {
 						Image image = Image.FromFile(dialog.FileName);
@@ -2649,7 +2649,7 @@ namespace App
 						document.StartFrame = document.BitmapRows[0].First;
 						document.StartTexture = document.TextureRows[0].First;
 						document.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
-						ShowToolPalette();
+						ShowOverlay();
 						overlay.Render(document);
 					} else {
 						stream = new FileStream(dialog.FileName, FileMode.Open);
@@ -2687,7 +2687,7 @@ namespace App
 						document.StartFrame = document.BitmapRows[0].First;
 						document.StartTexture = document.TextureRows[0].First;
 						document.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
-						ShowToolPalette();
+						ShowOverlay();
 						overlay.Render(document);
 						reader.Close();
 						fileName = dialog.FileName;
@@ -2838,13 +2838,13 @@ namespace App
 			}
 		}
 
-		private void ReplaceFrameClick(object sender, EventArgs e)
+		private void RemoveFrameClick(object sender, EventArgs e)
 		{
 			if (busy) return;
-			// The current view parameters are passed so the replaced frame is shown at the same
-			// zoom and scroll.
-			document.ReplaceLastFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY);
-			ShowToolPalette();
+			// The current view parameters are passed so the frame that takes its place is shown
+			// at the same zoom and scroll.
+			document.RemoveCurrentFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY);
+			ShowOverlay();
 			overlay.Render(document);
 		}
 
@@ -2898,11 +2898,11 @@ namespace App
 			modeMenu.SelectMode(ModeMenu.MenuMode.Smudge);
 		}
 
-		private void MirrorReferenceClick(object sender, EventArgs e)
+		private void ResampleReferenceClick(object sender, EventArgs e)
 		{
 			if (busy) return;
-			reference.ToggleMirror(device, canvasWidth, canvasHeight, zoomX, zoomY, scaleX, scaleY, scrollX, scrollY);
-			mirrorReferenceMenuItem.Checked = !mirrorReferenceMenuItem.Checked;
+			reference.ToggleResample(device, canvasWidth, canvasHeight, zoomX, zoomY, scaleX, scaleY, scrollX, scrollY);
+			resampleReferenceMenuItem.Checked = !resampleReferenceMenuItem.Checked;
 		}
 
 		private void RefreshSelectionClick(object sender, EventArgs e)
@@ -3109,7 +3109,7 @@ namespace App
 			capture.CaptureRegion(pasted, 0, 0, width, height, device, zoomX, zoomY, document.TransparentKeyColor(),
 								  scaleX, scaleY, scrollX, scrollY, canvasWidth, canvasHeight, document.GetCurrentColor());
 			document.RebuildTextures(document.TransparentKeyColor());
-			ShowToolPalette();
+			ShowOverlay();
 			overlay.Render(document);
 			document.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
 		}
@@ -3184,7 +3184,7 @@ namespace App
 			copyMenuItem = new ToolStripMenuItem();
 			pasteMenuItem = new ToolStripMenuItem();
 			addFrameMenuItem = new ToolStripMenuItem();
-			replaceFrameMenuItem = new ToolStripMenuItem();
+			removeFrameMenuItem = new ToolStripMenuItem();
 			nextFrameMenuItem = new ToolStripMenuItem();
 			previousFrameMenuItem = new ToolStripMenuItem();
 			viewMenu = new ToolStripMenuItem();
@@ -3198,7 +3198,7 @@ namespace App
 			referenceFrameMenu = new ToolStripMenuItem();
 			referenceFrameOneMenuItem = new ToolStripMenuItem();
 			clearReferenceMenuItem = new ToolStripMenuItem();
-			mirrorReferenceMenuItem = new ToolStripMenuItem();
+			resampleReferenceMenuItem = new ToolStripMenuItem();
 			toolsMenu = new ToolStripMenuItem();
 			undoStepMenuItem = new ToolStripMenuItem();
 			undoGroupMenuItem = new ToolStripMenuItem();
@@ -3346,7 +3346,7 @@ namespace App
 			// editMenu
 			//
 			editMenu.DropDownItems.AddRange(new ToolStripItem[] {
-				copyMenuItem, pasteMenuItem, addFrameMenuItem, replaceFrameMenuItem,
+				copyMenuItem, pasteMenuItem, addFrameMenuItem, removeFrameMenuItem,
 				nextFrameMenuItem, previousFrameMenuItem });
 			editMenu.Name = StringTable.DecodedString129();
 			editMenu.Size = new Size(68, 24);
@@ -3373,12 +3373,12 @@ namespace App
 			addFrameMenuItem.Text = StringTable.DecodedString136();
 			addFrameMenuItem.Click += new EventHandler(AddFrameClick);
 			//
-			// replaceFrameMenuItem
+			// removeFrameMenuItem
 			//
-			replaceFrameMenuItem.Name = StringTable.DecodedString137();
-			replaceFrameMenuItem.Size = new Size(331, 24);
-			replaceFrameMenuItem.Text = StringTable.DecodedString138();
-			replaceFrameMenuItem.Click += new EventHandler(ReplaceFrameClick);
+			removeFrameMenuItem.Name = StringTable.DecodedString137();
+			removeFrameMenuItem.Size = new Size(331, 24);
+			removeFrameMenuItem.Text = StringTable.DecodedString138();
+			removeFrameMenuItem.Click += new EventHandler(RemoveFrameClick);
 			//
 			// nextFrameMenuItem
 			//
@@ -3441,7 +3441,7 @@ namespace App
 			// referenceMenu
 			//
 			referenceMenu.DropDownItems.AddRange(new ToolStripItem[] {
-				loadReferenceMenuItem, referenceFrameMenu, clearReferenceMenuItem, mirrorReferenceMenuItem });
+				loadReferenceMenuItem, referenceFrameMenu, clearReferenceMenuItem, resampleReferenceMenuItem });
 			referenceMenu.Name = StringTable.DecodedString155();
 			referenceMenu.Size = new Size(223, 24);
 			referenceMenu.Text = StringTable.DecodedString156();
@@ -3474,14 +3474,14 @@ namespace App
 			clearReferenceMenuItem.Text = StringTable.DecodedString164();
 			clearReferenceMenuItem.Click += new EventHandler(ClearReferenceClick);
 			//
-			// mirrorReferenceMenuItem
+			// resampleReferenceMenuItem
 			//
-			mirrorReferenceMenuItem.Checked = true;
-			mirrorReferenceMenuItem.CheckState = CheckState.Checked;
-			mirrorReferenceMenuItem.Name = StringTable.DecodedString165();
-			mirrorReferenceMenuItem.Size = new Size(172, 24);
-			mirrorReferenceMenuItem.Text = StringTable.DecodedString166();
-			mirrorReferenceMenuItem.Click += new EventHandler(MirrorReferenceClick);
+			resampleReferenceMenuItem.Checked = true;
+			resampleReferenceMenuItem.CheckState = CheckState.Checked;
+			resampleReferenceMenuItem.Name = StringTable.DecodedString165();
+			resampleReferenceMenuItem.Size = new Size(172, 24);
+			resampleReferenceMenuItem.Text = StringTable.DecodedString166();
+			resampleReferenceMenuItem.Click += new EventHandler(ResampleReferenceClick);
 			//
 			// toolsMenu
 			//

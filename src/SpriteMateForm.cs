@@ -311,14 +311,14 @@ namespace App
 		/// <summary>
 		/// Takes the given bitmap as its own; Release will dispose it.
 		/// </summary>
-		public TextureSprite(Bitmap bmp, Device device, int width, int height, double alphaStrength, double brightness, double red, double green, int setZero, int color)
+		public TextureSprite(Bitmap bmp, Device device, int width, int height, double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY)
 		{
 			this.bitmap = bmp;
 			// Create the image
-			this.CreateTexture(device, width, height, alphaStrength, brightness, red, green, setZero, color);
+			this.CreateTexture(device, width, height, zoomX, zoomY, scaleX, scaleY, scrollX, scrollY);
 		}
 
-		public TextureSprite(string file, Device device, int width, int height, double alphaStrength, double brightness, double red, double green, int setZero, int color)
+		public TextureSprite(string file, Device device, int width, int height, double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY)
 		{
 			// creates a new Bitmap
 			Image srcImg = (Bitmap)Image.FromFile(file);
@@ -328,21 +328,21 @@ namespace App
 			this.bitmap = copy.Clone(new Rectangle(0, 0, copy.Width, copy.Height), PixelFormat.Format32bppArgb);
 			copy.Dispose();
 			// Create the image
-			this.CreateTexture(device, width, height, alphaStrength, brightness, red, green, setZero, color);
+			this.CreateTexture(device, width, height, zoomX, zoomY, scaleX, scaleY, scrollX, scrollY);
 		}
 		#endregion
 
 		#region Methods
-		public void LoadFromBitmap(Bitmap bmp, Device device, int width, int height, double alphaStrength, double brightness, double red, double green, int setZero, int color)
+		public void LoadFromBitmap(Bitmap bmp, Device device, int width, int height, double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY)
 		{
 			// Release everything, in case we were loaded already
 			Release();
 			this.bitmap = new Bitmap(bmp);
 			// Create the image
-			this.CreateTexture(device, width, height, alphaStrength, brightness, red, green, setZero, color);
+			this.CreateTexture(device, width, height, zoomX, zoomY, scaleX, scaleY, scrollX, scrollY);
 		}
 
-		public void LoadFromFile(string file, Device device, int width, int height, double alphaStrength, double brightness, double red, double green, int setZero, int color)
+		public void LoadFromFile(string file, Device device, int width, int height, double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY)
 		{
 			// Release everything, in case we were loaded already
 			Release();
@@ -356,7 +356,7 @@ namespace App
 			copy.Dispose();
 
 			// Create the image
-			this.CreateTexture(device, width, height, alphaStrength, brightness, red, green, setZero, color);
+			this.CreateTexture(device, width, height, zoomX, zoomY, scaleX, scaleY, scrollX, scrollY);
 		}
 
 		public void Release()
@@ -376,19 +376,19 @@ namespace App
 		/// <summary>
 		/// Flips the resample flag and rebuilds the texture so the new setting applies.
 		/// </summary>
-		public void ToggleMirror(Device device, int width, int height, double alphaStrength, double brightness, double red, double green, int setZero, int color)
+		public void ToggleResample(Device device, int width, int height, double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY)
 		{
 			// flips the old setting
 			resample = !resample;
-			this.CreateTexture(device, width, height, alphaStrength, brightness, red, green, setZero, color);
+			this.CreateTexture(device, width, height, zoomX, zoomY, scaleX, scaleY, scrollX, scrollY);
 		}
 
 		/// <summary>
 		/// With resample on, the drawn size is width and height scaled by the two factors;
 		/// otherwise the bitmap's own size is used. The drawing position is fixed at (60, 100 +
-		/// offset).
+		/// stripHeight).
 		/// </summary>
-		public void Draw(Sprite sprt, int width, int height, double contrastArg, double brightness, int offset)
+		public void Draw(Sprite sprite, int width, int height, double zoomX, double zoomY, int stripHeight)
 		{
 			if (texture != null)
 			{
@@ -401,8 +401,8 @@ namespace App
 				// is equal to the object size, then resize
 				if (resample && bitmap.Width == width && bitmap.Height == height)
 				{
-					sourceWidth = (int)(width * contrastArg);
-					sourceHeight = (int)(height * brightness);
+					sourceWidth = (int)(width * zoomX);
+					sourceHeight = (int)(height * zoomY);
 				}
 				else
 				{
@@ -412,19 +412,19 @@ namespace App
 
 				if (resample)
 				{
-					newWidth = (int)(width * contrastArg);
-					newHeight = (int)(height * brightness);
+					newWidth = (int)(width * zoomX);
+					newHeight = (int)(height * zoomY);
 				}
 				else
 				{
 					newWidth = sourceWidth;
 					newHeight = sourceHeight;
 				}
-				sprt.Draw2D(
+				sprite.Draw2D(
 					texture,
 					new Rectangle(0, 0, sourceWidth, sourceHeight),
 					new SizeF(newWidth, newHeight),
-					new PointF(60f, 100 + offset),
+					new PointF(60f, 100 + stripHeight),
 					Color.White);
 			}
 		}
@@ -434,7 +434,7 @@ namespace App
 		/// requested size; any other case uploads the bitmap unchanged. A null bitmap leaves no
 		/// texture.
 		/// </summary>
-		public void CreateTexture(Device device, int width, int height, double alphaStrength, double brightness, double red, double green, int setZero, int color)
+		public void CreateTexture(Device device, int width, int height, double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY)
 		{
 			// in case we are reloaded without release
 			if (texture != null)
@@ -452,7 +452,7 @@ namespace App
 					// The bits are locked only while the texture is built and unlocked before
 					// returning.
 					BitmapData srcData = ImageOps.LockBitsSafe(bitmap, ImageLockMode.ReadOnly);
-					texture = ImageOps.RenderRotatedTexture(device, srcData, bitmap.Width, bitmap.Height, alphaStrength, brightness, red, green, setZero, color);
+					texture = ImageOps.RenderScaledTexture(device, srcData, bitmap.Width, bitmap.Height, zoomX, zoomY, scaleX, scaleY, scrollX, scrollY);
 					ImageOps.UnlockBitmap(bitmap, srcData);
 					return;
 				}

@@ -178,7 +178,7 @@ namespace App {
         /// Removes the frame at the end of the row after first rotating the row forward by one. A
         /// row is never reduced below one frame.
         /// </summary>
-        public void ReplaceLastFrame(double centerX, double centerY, double cosine, double sine, int shiftX, int shiftY) {
+        public void RemoveCurrentFrame(double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY) {
             System.Collections.Generic.LinkedList<System.Drawing.Bitmap> bitmaps = this.BitmapRows[this.RowIndex];
             System.Collections.Generic.LinkedList<Microsoft.DirectX.Direct3D.Texture> textures = this.TextureRows[this.RowIndex];
             System.Collections.Generic.LinkedList<Microsoft.DirectX.Direct3D.Texture> altTextures = this.AltTextureRows[this.RowIndex];
@@ -204,7 +204,7 @@ namespace App {
             textures.RemoveLast();
             altTextures.RemoveLast();
             histories.RemoveLast();
-            this.RefreshFirstFrame(centerX, centerY, cosine, sine, shiftX, shiftY, false);
+            this.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
         }
 
         /// <summary>
@@ -212,8 +212,8 @@ namespace App {
         /// label band above the strip count as the first slot, because integer division of a
         /// negative column gives 0.
         /// </summary>
-        public bool TrySeekFrame(int mouseX, int mouseY, int originX, int originY, double centerX, double centerY, int scroll, double cosine, double sine, int shiftX, int shiftY) {
-            int column = mouseX - originX - (int)this.OffsetX - scroll;
+        public bool TrySeekFrame(int mouseX, int mouseY, int originX, int originY, double zoomX, double zoomY, int margin, double scaleX, double scaleY, int scrollX, int scrollY) {
+            int column = mouseX - originX - (int)this.OffsetX - margin;
             int row = mouseY - originY - (int)this.OffsetY;
             // column is checked against the full row width, not the visible width, so clicks
             // beyond drawn slots still select a frame.
@@ -224,7 +224,7 @@ namespace App {
                     steps = steps - 1;
                 }
 
-                this.RefreshFirstFrame(centerX, centerY, cosine, sine, shiftX, shiftY, false);
+                this.RefreshFirstFrame(zoomX, zoomY, scaleX, scaleY, scrollX, scrollY, false);
                 return true;
             }
 
@@ -397,10 +397,10 @@ namespace App {
         }
 
         /// <summary>
-        /// Rebuilds the alternate texture of the first frame as a rotated and shifted render of its
+        /// Rebuilds the alternate texture of the first frame as a zoomed and scrolled render of its
         /// bitmap. reextract first reapplies the transparent key to the bitmap.
         /// </summary>
-        public void RefreshFirstFrame(double centerX, double centerY, double cosine, double sine, int shiftX, int shiftY, bool reextract) {
+        public void RefreshFirstFrame(double zoomX, double zoomY, double scaleX, double scaleY, int scrollX, int scrollY, bool reextract) {
             System.Collections.Generic.LinkedList<System.Drawing.Bitmap> bitmaps = this.BitmapRows[this.RowIndex];
             System.Collections.Generic.LinkedList<Microsoft.DirectX.Direct3D.Texture> altTextures = this.AltTextureRows[this.RowIndex];
             System.Drawing.Bitmap frame = bitmaps.First.Value;
@@ -415,7 +415,7 @@ namespace App {
             altTextures.First.Value.Dispose();
             altTextures.RemoveFirst();
             System.Drawing.Imaging.BitmapData data = ImageOps.LockBitsSafe(frame, System.Drawing.Imaging.ImageLockMode.ReadOnly);
-            altTextures.AddFirst(ImageOps.RenderRotatedTexture(this.GraphicsDevice, data, frame.Width, frame.Height, centerX, centerY, cosine, sine, shiftX, shiftY));
+            altTextures.AddFirst(ImageOps.RenderScaledTexture(this.GraphicsDevice, data, frame.Width, frame.Height, zoomX, zoomY, scaleX, scaleY, scrollX, scrollY));
             ImageOps.UnlockBitmap(frame, data);
             System.GC.Collect();
         }

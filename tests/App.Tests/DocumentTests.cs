@@ -51,13 +51,13 @@ namespace App.Tests
             Assert.Same(first, strip.BitmapRows[0].First.Value);
             AssertAligned(strip);
 
-            strip.ReplaceLastFrame(1, 1, 1, 1, 0, 0);
+            strip.RemoveCurrentFrame(1, 1, 1, 1, 0, 0);
             Assert.DoesNotContain(first, strip.BitmapRows[0]);
             Assert.Same(strip.StartFrame.Value, strip.BitmapRows[0].First.Value);
             AssertAligned(strip);
             for (int i = 0; i < 5; i++)
             {
-                strip.ReplaceLastFrame(1, 1, 1, 1, 0, 0);
+                strip.RemoveCurrentFrame(1, 1, 1, 1, 0, 0);
             }
             Assert.Single(strip.BitmapRows[0]);
             AssertAligned(strip);

@@ -29,13 +29,13 @@ namespace App.Tests
                 editor.KeyUp(Keys.ControlKey);
                 Assert.Same(first, Editor.Frame);
 
-                editor.Click("ReplaceFrameClick");
+                editor.Click("RemoveFrameClick");
                 Assert.Equal(2, Editor.Document.BitmapRows[0].Count);
                 Assert.Equal(2, Editor.Document.TextureRows[0].Count);
                 Assert.Equal(2, Editor.Document.FrameData[0].Count);
                 Assert.DoesNotContain(first, Editor.Document.BitmapRows[0]);
-                editor.Click("ReplaceFrameClick");
-                editor.Click("ReplaceFrameClick");
+                editor.Click("RemoveFrameClick");
+                editor.Click("RemoveFrameClick");
                 Assert.Single(Editor.Document.BitmapRows[0]);
             }
         }

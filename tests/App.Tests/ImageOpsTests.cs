@@ -131,7 +131,7 @@ namespace App.Tests
             Bitmap image = new Bitmap(3, 1);
             image.SetPixel(2, 0, Color.Red);
             System.Drawing.Imaging.BitmapData data = ImageOps.LockBitsSafe(image, System.Drawing.Imaging.ImageLockMode.ReadOnly);
-            Microsoft.DirectX.Direct3D.Texture texture = ImageOps.RenderRotatedTexture(PaletteTests.NewDevice(), data, 3, 1, 1.5, 1.0, 1.0, 1.0, 0, 0);
+            Microsoft.DirectX.Direct3D.Texture texture = ImageOps.RenderScaledTexture(PaletteTests.NewDevice(), data, 3, 1, 1.5, 1.0, 1.0, 1.0, 0, 0);
             ImageOps.UnlockBitmap(image, data);
             System.IntPtr pixels = ImageOps.LockTextureData(texture, System.Drawing.Imaging.ImageLockMode.ReadOnly);
             Assert.Equal(Color.Red.ToArgb(), ImageOps.ReadPixelAt(3, 0, 4, 1, pixels));

@@ -13,7 +13,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void LoadFromAFileMirrorAndClear()
+        public void LoadFromAFileResampleAndClear()
         {
             using (Editor editor = new Editor())
             {
@@ -29,9 +29,9 @@ namespace App.Tests
                 Assert.NotNull(Fields.Get<object>(editor.Get<object>("reference"), "texture"));
                 Assert.Equal(Localization.StringTable.DecodedString91(), editor.Get<ToolStripStatusLabel>("referenceLabel").Text);
 
-                editor.Click("MirrorReferenceClick");
+                editor.Click("ResampleReferenceClick");
                 Assert.False(Fields.Get<bool>(editor.Get<object>("reference"), "resample"));
-                Assert.False(editor.Get<ToolStripMenuItem>("mirrorReferenceMenuItem").Checked);
+                Assert.False(editor.Get<ToolStripMenuItem>("resampleReferenceMenuItem").Checked);
 
                 editor.Click("ClearReferenceClick");
                 Assert.Null(ReferenceBitmap(editor));
