@@ -64,26 +64,26 @@ namespace App
 			ScaledHeight = baseHeight * scale;
 			foreach ( Bitmap bitmap in bitmaps )
 			{
-				BitmapData Data = ImageOps.LockBitsSafe( bitmap, ImageLockMode.ReadOnly );
-				textures.AddLast( ImageOps.RenderScaledTexture( device, Data, bitmap.Width, bitmap.Height, scale, scale, 1.0, 1.0, 0, 0 ) );
+				BitmapData data = ImageOps.LockBitsSafe( bitmap, ImageLockMode.ReadOnly );
+				textures.AddLast( ImageOps.RenderScaledTexture( device, data, bitmap.Width, bitmap.Height, scale, scale, 1.0, 1.0, 0, 0 ) );
 				// Every bitmap is unlocked after its texture is built, so the next rebuild can
 				// lock it again.
-				ImageOps.UnlockBitmap( bitmap, Data );
+				ImageOps.UnlockBitmap( bitmap, data );
 			}
 		}
 
-		public void Draw( Sprite sprite, int x, int y, BitmapFont font, long fps )
+		public void Draw( Sprite sprite, int x, int y, BitmapFont font, long frameTime )
 		{
 			if ( playing != true )
 			{
 				return;
 			}
 			// The head of the list is the current frame; NextFrame rotates it to the back.
-			Texture F = textures.First.Value;
-			sprite.Draw2D( F, new Rectangle( 0, 0, ScaledWidth, ScaledHeight ), new SizeF( ScaledWidth, ScaledHeight ), new PointF( x, y ), System.Drawing.Color.White );
-			String Text = fps.ToString() + Localization.StringTable.DecodedString356();
-			// The fps label sits just below the scaled frame.
-			font.DrawText( sprite, Text, x, y + ScaledHeight );
+			Texture frame = textures.First.Value;
+			sprite.Draw2D( frame, new Rectangle( 0, 0, ScaledWidth, ScaledHeight ), new SizeF( ScaledWidth, ScaledHeight ), new PointF( x, y ), System.Drawing.Color.White );
+			String label = frameTime.ToString() + Localization.StringTable.DecodedString356();
+			// The frame time label sits just below the scaled frame.
+			font.DrawText( sprite, label, x, y + ScaledHeight );
 		}
 		public void NextFrame()
 		{
@@ -93,13 +93,13 @@ namespace App
 			}
 			// Bitmaps and textures rotate together so each index keeps a frame and its texture
 			// paired.
-			Bitmap F = bitmaps.First.Value;
+			Bitmap bitmap = bitmaps.First.Value;
 			bitmaps.RemoveFirst();
-			bitmaps.AddLast( F );
+			bitmaps.AddLast( bitmap );
 
-			Texture G = textures.First.Value;
+			Texture texture = textures.First.Value;
 			textures.RemoveFirst();
-			textures.AddLast( G );			
+			textures.AddLast( texture );			
 		}
         public void SetPlaying( bool isPlaying )
         {

@@ -146,8 +146,8 @@ namespace App
 		private ToolStripMenuItem selectionMenu;
 		private ToolStripMenuItem selectAllMenuItem;
 		private ToolStripMenuItem commitSelectionMenuItem;
-		private ToolStripMenuItem refreshSelectionMenuItem;
-		private ToolStripMenuItem refreshSelectionAgainMenuItem;
+		private ToolStripMenuItem mirrorSelectionMenuItem;
+		private ToolStripMenuItem mirrorSelectionAgainMenuItem;
 		private ToolStripMenuItem rotateQuarterMenuItem;
 		private ToolStripMenuItem deleteSelectionMenuItem;
 		private ToolStripMenuItem copySelectionMenuItem;
@@ -178,10 +178,10 @@ namespace App
 		private ToolStripMenuItem registerMenuItem;
 		private ToolStripMenuItem toggleToolsMenuItem;
 		private ToolStripMenuItem animationMenu;
-		private ToolStripMenuItem animationStartMenuItem;
-		private ToolStripMenuItem animationUpdateMenuItem;
-		private ToolStripMenuItem slowerMenuItem;
-		private ToolStripMenuItem fasterMenuItem;
+		private ToolStripMenuItem animationZoomInMenuItem;
+		private ToolStripMenuItem animationZoomOutMenuItem;
+		private ToolStripMenuItem shorterFrameTimeMenuItem;
+		private ToolStripMenuItem longerFrameTimeMenuItem;
 
 		public bool running = true;
 		private DebugLogger logger = new DebugLogger();
@@ -841,9 +841,9 @@ namespace App
 				return;
 			}
 			Bitmap preview = capture.preview;
-			UndoHistory mask = capture.mask;
+			UndoHistory selectionHistory = capture.history;
 			BitmapData previewData = ImageOps.LockBitsSafe(preview, ImageLockMode.ReadWrite);
-			if (mask.Pop(out x, out y, out color)) {
+			if (selectionHistory.Pop(out x, out y, out color)) {
 				ImageOps.WritePixelToData(x, y, preview.Width, preview.Height, previewData, color);
 			}
 			ImageOps.UnlockBitmap(preview, previewData);
@@ -886,8 +886,8 @@ namespace App
 				overlay.Render(document);
 				return;
 			}
-			UndoHistory mask = capture.mask;
-			mask.TakeGroup(out deltas, out colors);
+			UndoHistory selectionHistory = capture.history;
+			selectionHistory.TakeGroup(out deltas, out colors);
 			Bitmap preview = capture.preview;
 			LinkedListNode<UndoHistory.Delta> previewDelta = deltas.First;
 			LinkedListNode<int> previewColor = colors.First;
@@ -968,15 +968,15 @@ namespace App
 			ZoomIn(0, 0);
 		}
 
-		private void RefreshSelectionPreview()
+		private void MirrorSelection()
 		{
 			if (capture.IsCaptured()) {
 				if (controlDown) {
-					capture.RefreshPreviewAlternate(zoomX, zoomY, device, document.TransparentKeyColor(), scaleX, scaleY,
+					capture.FlipPreview(zoomX, zoomY, device, document.TransparentKeyColor(), scaleX, scaleY,
 													scrollX, scrollY, canvasWidth, canvasHeight, document.GetCurrentColor());
 					return;
 				}
-				capture.RefreshPreview(zoomX, zoomY, device, document.TransparentKeyColor(), scaleX, scaleY,
+				capture.MirrorPreview(zoomX, zoomY, device, document.TransparentKeyColor(), scaleX, scaleY,
 									   scrollX, scrollY, canvasWidth, canvasHeight, document.GetCurrentColor());
 			}
 		}
@@ -1183,7 +1183,7 @@ namespace App
 
 		private void RotateSelection(double angle)
 		{
-			capture.ApplyZoom(angle, zoomX, zoomY, device, document.TransparentKeyColor(), scaleX, scaleY,
+			capture.Rotate(angle, zoomX, zoomY, device, document.TransparentKeyColor(), scaleX, scaleY,
 							  scrollX, scrollY, canvasWidth, canvasHeight, document.GetCurrentColor());
 		}
 
@@ -1271,7 +1271,7 @@ namespace App
 					modeMenu.SelectMode(ModeMenu.MenuMode.Smudge);
 				}
 				if (e.KeyCode == Keys.M) {
-					RefreshSelectionPreview();
+					MirrorSelection();
 				}
 				if (e.KeyCode == Keys.OemPeriod) {
 					Brighten();
@@ -1367,7 +1367,7 @@ namespace App
 				}
 				if (e.KeyCode == Keys.Up) {
 					if (controlDown) {
-						overlay.SlowDown();
+						overlay.ShortenFrameTime();
 					} else if (scaleY > 1d && scrollY > 0) {
 						scrollY--;
 						trackBar.BuildTextures(device, canvasWidth, canvasHeight, zoomX, zoomY, scrollX, scrollY, scaleX, scaleY);
@@ -1377,7 +1377,7 @@ namespace App
 				}
 				if (e.KeyCode == Keys.Down) {
 					if (controlDown) {
-						overlay.SpeedUp();
+						overlay.LengthenFrameTime();
 					} else if (scaleY > 1d) {
 						int visible = (int)(canvasHeight / scaleY);
 						if (scrollY + visible < canvasHeight) {
@@ -1414,14 +1414,14 @@ namespace App
 				}
 				if (e.KeyCode == Keys.Add) {
 					if (controlDown) {
-						overlay.InitializeScene();
+						overlay.ZoomIn();
 					} else {
 						ZoomIn(-1, -1);
 					}
 				}
 				if (e.KeyCode == Keys.Subtract) {
 					if (controlDown) {
-						overlay.UpdateScene();
+						overlay.ZoomOut();
 					} else {
 						ZoomOut();
 					}
@@ -1562,7 +1562,7 @@ namespace App
 							fillX -= capture.selection.X;
 							fillY -= capture.selection.Y;
 							target = fillBitmap.GetPixel(fillX, fillY);
-							history = capture.mask;
+							history = capture.history;
 						}
 						// The filling flag makes size changes ignored until the fill returns.
 						filling = true;
@@ -1598,7 +1598,7 @@ namespace App
 							fillX -= capture.selection.X;
 							fillY -= capture.selection.Y;
 							target = fillBitmap.GetPixel(fillX, fillY);
-							history = capture.mask;
+							history = capture.history;
 						}
 						filling = true;
 						ImageOps.FillConnectivity connectivity = ImageOps.FillConnectivity.FourWay;
@@ -2905,10 +2905,10 @@ namespace App
 			resampleReferenceMenuItem.Checked = !resampleReferenceMenuItem.Checked;
 		}
 
-		private void RefreshSelectionClick(object sender, EventArgs e)
+		private void MirrorSelectionClick(object sender, EventArgs e)
 		{
 			if (busy) return;
-			RefreshSelectionPreview();
+			MirrorSelection();
 		}
 
 		private void RotateQuarterClick(object sender, EventArgs e)
@@ -3136,24 +3136,24 @@ namespace App
 			ToggleUi();
 		}
 
-		private void AnimationStartClick(object sender, EventArgs e)
+		private void AnimationZoomInClick(object sender, EventArgs e)
 		{
-			overlay.InitializeScene();
+			overlay.ZoomIn();
 		}
 
-		private void AnimationUpdateClick(object sender, EventArgs e)
+		private void AnimationZoomOutClick(object sender, EventArgs e)
 		{
-			overlay.UpdateScene();
+			overlay.ZoomOut();
 		}
 
-		private void SlowerClick(object sender, EventArgs e)
+		private void ShorterFrameTimeClick(object sender, EventArgs e)
 		{
-			overlay.SlowDown();
+			overlay.ShortenFrameTime();
 		}
 
-		private void FasterClick(object sender, EventArgs e)
+		private void LongerFrameTimeClick(object sender, EventArgs e)
 		{
-			overlay.SpeedUp();
+			overlay.LengthenFrameTime();
 		}
 
 		#endregion Actions
@@ -3209,8 +3209,8 @@ namespace App
 			pasteIntoSelectionMenuItem = new ToolStripMenuItem();
 			commitSelectionMenuItem = new ToolStripMenuItem();
 			deleteSelectionMenuItem = new ToolStripMenuItem();
-			refreshSelectionMenuItem = new ToolStripMenuItem();
-			refreshSelectionAgainMenuItem = new ToolStripMenuItem();
+			mirrorSelectionMenuItem = new ToolStripMenuItem();
+			mirrorSelectionAgainMenuItem = new ToolStripMenuItem();
 			rotateQuarterMenuItem = new ToolStripMenuItem();
 			rotateLeftMenuItem = new ToolStripMenuItem();
 			rotateRightMenuItem = new ToolStripMenuItem();
@@ -3252,10 +3252,10 @@ namespace App
 			progressBar = new ToolStripProgressBar();
 			animationMenu = new ToolStripMenuItem();
 			toggleToolsMenuItem = new ToolStripMenuItem();
-			animationStartMenuItem = new ToolStripMenuItem();
-			animationUpdateMenuItem = new ToolStripMenuItem();
-			slowerMenuItem = new ToolStripMenuItem();
-			fasterMenuItem = new ToolStripMenuItem();
+			animationZoomInMenuItem = new ToolStripMenuItem();
+			animationZoomOutMenuItem = new ToolStripMenuItem();
+			shorterFrameTimeMenuItem = new ToolStripMenuItem();
+			longerFrameTimeMenuItem = new ToolStripMenuItem();
 			menuStrip.SuspendLayout();
 			statusStrip.SuspendLayout();
 			toolStrip.SuspendLayout();
@@ -3509,8 +3509,8 @@ namespace App
 			//
 			selectionMenu.DropDownItems.AddRange(new ToolStripItem[] {
 				pasteAsSelectionMenuItem, selectAllMenuItem, copySelectionMenuItem, pasteIntoSelectionMenuItem,
-				commitSelectionMenuItem, deleteSelectionMenuItem, refreshSelectionMenuItem,
-				refreshSelectionAgainMenuItem, rotateQuarterMenuItem, rotateLeftMenuItem, rotateRightMenuItem,
+				commitSelectionMenuItem, deleteSelectionMenuItem, mirrorSelectionMenuItem,
+				mirrorSelectionAgainMenuItem, rotateQuarterMenuItem, rotateLeftMenuItem, rotateRightMenuItem,
 				rotateBackMenuItem, invertSelectionMenuItem });
 			selectionMenu.Name = StringTable.DecodedString173();
 			selectionMenu.Size = new Size(218, 24);
@@ -3558,19 +3558,19 @@ namespace App
 			deleteSelectionMenuItem.Text = StringTable.DecodedString186();
 			deleteSelectionMenuItem.Click += new EventHandler(DeleteSelectionClick);
 			//
-			// refreshSelectionMenuItem
+			// mirrorSelectionMenuItem
 			//
-			refreshSelectionMenuItem.Name = StringTable.DecodedString187();
-			refreshSelectionMenuItem.Size = new Size(413, 24);
-			refreshSelectionMenuItem.Text = StringTable.DecodedString188();
-			refreshSelectionMenuItem.Click += new EventHandler(RefreshSelectionClick);
+			mirrorSelectionMenuItem.Name = StringTable.DecodedString187();
+			mirrorSelectionMenuItem.Size = new Size(413, 24);
+			mirrorSelectionMenuItem.Text = StringTable.DecodedString188();
+			mirrorSelectionMenuItem.Click += new EventHandler(MirrorSelectionClick);
 			//
-			// refreshSelectionAgainMenuItem
+			// mirrorSelectionAgainMenuItem
 			//
-			refreshSelectionAgainMenuItem.Name = StringTable.DecodedString189();
-			refreshSelectionAgainMenuItem.Size = new Size(413, 24);
-			refreshSelectionAgainMenuItem.Text = StringTable.DecodedString190();
-			refreshSelectionAgainMenuItem.Click += new EventHandler(RefreshSelectionClick);
+			mirrorSelectionAgainMenuItem.Name = StringTable.DecodedString189();
+			mirrorSelectionAgainMenuItem.Size = new Size(413, 24);
+			mirrorSelectionAgainMenuItem.Text = StringTable.DecodedString190();
+			mirrorSelectionAgainMenuItem.Click += new EventHandler(MirrorSelectionClick);
 			//
 			// rotateQuarterMenuItem
 			//
@@ -3873,7 +3873,7 @@ namespace App
 			// animationMenu
 			//
 			animationMenu.DropDownItems.AddRange(new ToolStripItem[] {
-				animationStartMenuItem, animationUpdateMenuItem, slowerMenuItem, fasterMenuItem });
+				animationZoomInMenuItem, animationZoomOutMenuItem, shorterFrameTimeMenuItem, longerFrameTimeMenuItem });
 			animationMenu.Name = StringTable.DecodedString276();
 			animationMenu.Size = new Size(223, 24);
 			animationMenu.Text = StringTable.DecodedString3();
@@ -3885,33 +3885,33 @@ namespace App
 			toggleToolsMenuItem.Text = StringTable.DecodedString278();
 			toggleToolsMenuItem.Click += new EventHandler(ToggleToolsClick);
 			//
-			// animationStartMenuItem
+			// animationZoomInMenuItem
 			//
-			animationStartMenuItem.Name = StringTable.DecodedString279();
-			animationStartMenuItem.Size = new Size(291, 24);
-			animationStartMenuItem.Text = StringTable.DecodedString280();
-			animationStartMenuItem.Click += new EventHandler(AnimationStartClick);
+			animationZoomInMenuItem.Name = StringTable.DecodedString279();
+			animationZoomInMenuItem.Size = new Size(291, 24);
+			animationZoomInMenuItem.Text = StringTable.DecodedString280();
+			animationZoomInMenuItem.Click += new EventHandler(AnimationZoomInClick);
 			//
-			// animationUpdateMenuItem
+			// animationZoomOutMenuItem
 			//
-			animationUpdateMenuItem.Name = StringTable.DecodedString281();
-			animationUpdateMenuItem.Size = new Size(291, 24);
-			animationUpdateMenuItem.Text = StringTable.DecodedString282();
-			animationUpdateMenuItem.Click += new EventHandler(AnimationUpdateClick);
+			animationZoomOutMenuItem.Name = StringTable.DecodedString281();
+			animationZoomOutMenuItem.Size = new Size(291, 24);
+			animationZoomOutMenuItem.Text = StringTable.DecodedString282();
+			animationZoomOutMenuItem.Click += new EventHandler(AnimationZoomOutClick);
 			//
-			// slowerMenuItem
+			// shorterFrameTimeMenuItem
 			//
-			slowerMenuItem.Name = StringTable.DecodedString283();
-			slowerMenuItem.Size = new Size(291, 24);
-			slowerMenuItem.Text = StringTable.DecodedString284();
-			slowerMenuItem.Click += new EventHandler(SlowerClick);
+			shorterFrameTimeMenuItem.Name = StringTable.DecodedString283();
+			shorterFrameTimeMenuItem.Size = new Size(291, 24);
+			shorterFrameTimeMenuItem.Text = StringTable.DecodedString284();
+			shorterFrameTimeMenuItem.Click += new EventHandler(ShorterFrameTimeClick);
 			//
-			// fasterMenuItem
+			// longerFrameTimeMenuItem
 			//
-			fasterMenuItem.Name = StringTable.DecodedString285();
-			fasterMenuItem.Size = new Size(291, 24);
-			fasterMenuItem.Text = StringTable.DecodedString286();
-			fasterMenuItem.Click += new EventHandler(FasterClick);
+			longerFrameTimeMenuItem.Name = StringTable.DecodedString285();
+			longerFrameTimeMenuItem.Size = new Size(291, 24);
+			longerFrameTimeMenuItem.Text = StringTable.DecodedString286();
+			longerFrameTimeMenuItem.Click += new EventHandler(LongerFrameTimeClick);
 			//
 			// MainForm
 			//

@@ -13,23 +13,23 @@ namespace App
     public class SelectionCapture
     {
         /// <summary>
-        /// The mask history's size comes from the license settings.
+        /// The selection history's size comes from the license settings.
         /// </summary>
         public SelectionCapture(LicenseSettings settings)
         {
             this.captured = false;
-            this.mask = new UndoHistory(settings.GetUndoLimit());
+            this.history = new UndoHistory(settings.GetUndoLimit());
         }
 
         /// <summary>
-        /// This clears the captured flag, rotation and mask, but keeps the bitmaps and texture for
+        /// This clears the captured flag, rotation and history, but keeps the bitmaps and texture for
         /// reuse.
         /// </summary>
         public void Reset()
         {
             this.captured = false;
-            this.opacity = 0.0;
-            this.mask.Reset();
+            this.angle = 0.0;
+            this.history.Reset();
         }
 
         public bool IsCaptured()
@@ -156,16 +156,16 @@ namespace App
         }
 
         /// <summary>
-        /// The opacity argument becomes the rotation fed to RotateImage when the preview is rebuilt
+        /// The angle becomes the rotation fed to RotateImage when the preview is rebuilt
         /// from capture. This does nothing if nothing is captured.
         /// </summary>
-        public void ApplyZoom(double opacity, double zoomX, double zoomY, Microsoft.DirectX.Direct3D.Device device, Color keyColor, double scaleX, double scaleY, int viewX, int viewY, int viewWidth, int viewHeight, Color borderColor)
+        public void Rotate(double angle, double zoomX, double zoomY, Microsoft.DirectX.Direct3D.Device device, Color keyColor, double scaleX, double scaleY, int viewX, int viewY, int viewWidth, int viewHeight, Color borderColor)
         {
             if (!this.captured)
             {
                 return;
             }
-            this.opacity = opacity;
+            this.angle = angle;
             this.RebuildPreview(keyColor);
             this.BuildTexture(zoomX, zoomY, device, keyColor, scaleX, scaleY, viewX, viewY, viewWidth, viewHeight, borderColor);
         }
@@ -175,7 +175,7 @@ namespace App
         /// Otherwise the current preview is mirrored again, so rotations or pastes already in it
         /// are kept.
         /// </summary>
-        public void RefreshPreview(double zoomX, double zoomY, Microsoft.DirectX.Direct3D.Device device, Color keyColor, double scaleX, double scaleY, int viewX, int viewY, int viewWidth, int viewHeight, Color borderColor)
+        public void MirrorPreview(double zoomX, double zoomY, Microsoft.DirectX.Direct3D.Device device, Color keyColor, double scaleX, double scaleY, int viewX, int viewY, int viewWidth, int viewHeight, Color borderColor)
         {
             if (this.preview == null || this.preview.Width != this.capture.Width || this.capture.Height != this.preview.Height)
             {
@@ -191,7 +191,7 @@ namespace App
             this.BuildTexture(zoomX, zoomY, device, keyColor, scaleX, scaleY, viewX, viewY, viewWidth, viewHeight, borderColor);
         }
 
-        public void RefreshPreviewAlternate(double zoomX, double zoomY, Microsoft.DirectX.Direct3D.Device device, Color keyColor, double scaleX, double scaleY, int viewX, int viewY, int viewWidth, int viewHeight, Color borderColor)
+        public void FlipPreview(double zoomX, double zoomY, Microsoft.DirectX.Direct3D.Device device, Color keyColor, double scaleX, double scaleY, int viewX, int viewY, int viewWidth, int viewHeight, Color borderColor)
         {
             if (this.preview == null || this.preview.Width != this.capture.Width || this.capture.Height != this.preview.Height)
             {
@@ -222,7 +222,7 @@ namespace App
                 ImageOps.FillBitmap(this.preview, 0);
                 this.ReplacePreview(this.preview, keyColor);
             }
-            ImageOps.RotateImage(this.capture, this.preview, this.opacity);
+            ImageOps.RotateImage(this.capture, this.preview, this.angle);
         }
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace App
                 return;
             }
             BitmapData source_data = ImageOps.LockBitsSafe(this.preview, ImageLockMode.ReadWrite);
-            BitmapData data_src = ImageOps.LockBitsSafe(target, ImageLockMode.ReadWrite);
+            BitmapData target_data = ImageOps.LockBitsSafe(target, ImageLockMode.ReadWrite);
             int offsetX = 0;
             int offsetY = 0;
             if (this.selection.X < 0)
@@ -290,18 +290,18 @@ namespace App
             {
                 Bitmap bitmap = new Bitmap(target.Width, target.Height);
                 BitmapData dest_data = ImageOps.LockBitsSafe(bitmap, ImageLockMode.ReadWrite);
-                ImageOps.CopyOpaquePixels(data_src, dest_data, target.Width, target.Height, this.preview.Width, this.preview.Height, this.selection.X, this.selection.Y, offsetX, offsetY, this.selection.Width, this.selection.Height, history);
-                ImageOps.CopyOpaquePixels(source_data, data_src, this.preview.Width, this.preview.Height, target.Width, target.Height, offsetX, offsetY, this.selection.X, this.selection.Y, this.selection.Width, this.selection.Height, history);
-                ImageOps.CopyOpaquePixels(dest_data, data_src, this.preview.Width, this.preview.Height, target.Width, target.Height, offsetX, offsetY, this.selection.X, this.selection.Y, this.selection.Width, this.selection.Height, history);
+                ImageOps.CopyOpaquePixels(target_data, dest_data, target.Width, target.Height, this.preview.Width, this.preview.Height, this.selection.X, this.selection.Y, offsetX, offsetY, this.selection.Width, this.selection.Height, history);
+                ImageOps.CopyOpaquePixels(source_data, target_data, this.preview.Width, this.preview.Height, target.Width, target.Height, offsetX, offsetY, this.selection.X, this.selection.Y, this.selection.Width, this.selection.Height, history);
+                ImageOps.CopyOpaquePixels(dest_data, target_data, this.preview.Width, this.preview.Height, target.Width, target.Height, offsetX, offsetY, this.selection.X, this.selection.Y, this.selection.Width, this.selection.Height, history);
                 ImageOps.UnlockBitmap(bitmap, dest_data);
-                ImageOps.UnlockBitmap(target, data_src);
+                ImageOps.UnlockBitmap(target, target_data);
                 ImageOps.UnlockBitmap(this.preview, source_data);
                 bitmap.Dispose();
             }
             else
             {
-                ImageOps.BlendRegion(source_data, data_src, this.preview.Width, this.preview.Height, target.Width, target.Height, offsetX, offsetY, this.selection.X, this.selection.Y, this.selection.Width, this.selection.Height, history);
-                ImageOps.UnlockBitmap(target, data_src);
+                ImageOps.BlendRegion(source_data, target_data, this.preview.Width, this.preview.Height, target.Width, target.Height, offsetX, offsetY, this.selection.X, this.selection.Y, this.selection.Width, this.selection.Height, history);
+                ImageOps.UnlockBitmap(target, target_data);
                 ImageOps.UnlockBitmap(this.preview, source_data);
             }
             // After a commit nothing is captured, so drawing and transforms stop until the next
@@ -387,10 +387,10 @@ namespace App
             int width = (bitmap.Width < this.selection.Width) ? bitmap.Width : this.selection.Width;
             int height = (bitmap.Height < this.selection.Height) ? bitmap.Height : this.selection.Height;
             BitmapData source_data = ImageOps.LockBitsSafe(bitmap, ImageLockMode.ReadOnly);
-            BitmapData data_src = ImageOps.LockBitsSafe(this.preview, ImageLockMode.ReadWrite);
-            ImageOps.CopyOpaquePixels(source_data, data_src, bitmap.Width, bitmap.Height, this.preview.Width, this.preview.Height, 0, 0, 0, 0, width, height, null);
+            BitmapData preview_data = ImageOps.LockBitsSafe(this.preview, ImageLockMode.ReadWrite);
+            ImageOps.CopyOpaquePixels(source_data, preview_data, bitmap.Width, bitmap.Height, this.preview.Width, this.preview.Height, 0, 0, 0, 0, width, height, null);
             ImageOps.UnlockBitmap(bitmap, source_data);
-            ImageOps.UnlockBitmap(this.preview, data_src);
+            ImageOps.UnlockBitmap(this.preview, preview_data);
             this.BuildTexture(zoomX, zoomY, device, keyColor, scaleX, scaleY, viewX, viewY, viewWidth, viewHeight, borderColor);
         }
 
@@ -426,8 +426,8 @@ namespace App
         
         private bool captured;
         
-        public UndoHistory mask;
+        public UndoHistory history;
         
-        public double opacity;
+        public double angle;
     }
 }

@@ -144,7 +144,7 @@ namespace App
 		/// Moves the frame time by one tick's length (1000 / ticksPerSecond ms, e.g. 20 ms at 50)
 		/// and never lets it drop to zero or below.
 		/// </summary>
-		public void SlowDown()
+		public void ShortenFrameTime()
 		{
 			// ticksPerSecond must not be zero here, or the integer division throws.
 			long newAnimationLength = frameTime - 1000L / ticksPerSecond;
@@ -157,7 +157,7 @@ namespace App
 		/// <summary>
 		/// Moves the frame time the other way by one tick's length, staying below one second.
 		/// </summary>
-		public void SpeedUp()
+		public void LengthenFrameTime()
 		{
 			long newAnimationLength = frameTime + 1000L / ticksPerSecond;
 			if (newAnimationLength < 1000L)
@@ -166,13 +166,13 @@ namespace App
 			}
 		}
 
-		public void InitializeScene()
+		public void ZoomIn()
 		{
 			animation.ZoomIn(device);
 			ResizeToContent();
 		}
 
-		public void UpdateScene()
+		public void ZoomOut()
 		{
 			animation.ZoomOut(device);
 			ResizeToContent();
@@ -198,16 +198,16 @@ namespace App
 
 					// The value is 1000 * ticksPerFrame / ticksPerSecond, which equals the frame
 					// time in ms (25 ticks at 50 per second gives 500).
-					long actualFPS;
+					long shownFrameTime;
 					if (ticksPerSecond != 0L)
 					{
-						actualFPS = 1000L * ticksPerFrame / ticksPerSecond;
+						shownFrameTime = 1000L * ticksPerFrame / ticksPerSecond;
 					}
 					else
 					{
-						actualFPS = 1000L * ticksPerFrame;
+						shownFrameTime = 1000L * ticksPerFrame;
 					}
-					animation.Draw(sprite, 0, 0, font, actualFPS);
+					animation.Draw(sprite, 0, 0, font, shownFrameTime);
 
 					sprite.End();
 				}

@@ -48,14 +48,14 @@ namespace App.Tests
                 editor.Key(Keys.Down);
                 editor.KeyUp(Keys.ControlKey);
                 Assert.Equal(520, overlay.GetFrameTime());
-                editor.Click("SlowerClick");
-                editor.Click("FasterClick");
+                editor.Click("ShorterFrameTimeClick");
+                editor.Click("LongerFrameTimeClick");
                 Assert.Equal(520, overlay.GetFrameTime());
                 overlay.SetFrameTime(980);
-                overlay.SpeedUp();
+                overlay.LengthenFrameTime();
                 Assert.Equal(980, overlay.GetFrameTime());
                 overlay.SetFrameTime(20);
-                overlay.SlowDown();
+                overlay.ShortenFrameTime();
                 Assert.Equal(20, overlay.GetFrameTime());
             }
         }
@@ -69,11 +69,11 @@ namespace App.Tests
                 editor.Key(Keys.ControlKey);
                 editor.Key(Keys.Add);
                 Assert.Equal(128, animation.ScaledWidth);
-                editor.Click("AnimationStartClick");
+                editor.Click("AnimationZoomInClick");
                 Assert.Equal(192, animation.ScaledWidth);
                 editor.Key(Keys.Subtract);
                 editor.KeyUp(Keys.ControlKey);
-                editor.Click("AnimationUpdateClick");
+                editor.Click("AnimationZoomOutClick");
                 Assert.Equal(64, animation.ScaledWidth);
 
                 editor.Key(Keys.A);

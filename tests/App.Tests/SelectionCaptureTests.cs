@@ -58,10 +58,10 @@ namespace App.Tests
             SelectionCapture capture = Capture(source, 2, 2, 5, 5, null);
             Bitmap captured = capture.capture;
             Bitmap preview = capture.preview;
-            capture.ApplyZoom(0.5, 1, 1, PaletteTests.NewDevice(), Color.Magenta, 1, 1, 0, 0, 16, 16, Color.White);
+            capture.Rotate(0.5, 1, 1, PaletteTests.NewDevice(), Color.Magenta, 1, 1, 0, 0, 16, 16, Color.White);
             Assert.True(Disposed(preview));
             preview = capture.preview;
-            capture.RefreshPreview(1, 1, PaletteTests.NewDevice(), Color.Magenta, 1, 1, 0, 0, 16, 16, Color.White);
+            capture.MirrorPreview(1, 1, PaletteTests.NewDevice(), Color.Magenta, 1, 1, 0, 0, 16, 16, Color.White);
             Assert.True(Disposed(preview));
             capture.CaptureRegion(source, 0, 0, 3, 3, PaletteTests.NewDevice(), 1, 1, Color.Magenta, 1, 1, 0, 0, 16, 16, Color.White);
             Assert.True(Disposed(captured));
