@@ -21,18 +21,18 @@ namespace App
 			// From ' ' to 'ÿ' is 224 characters, so the atlas is 224 * 13 = 2912 pixels wide.
 			atlasBitmap = new Bitmap((this.lastChar - this.firstChar + 1) * CharWidth, CharHeight);
 			Graphics g = Graphics.FromImage(this.atlasBitmap);
-			int aa = 0;
+			int x = 0;
 			Font font = new Font(Localization.StringTable.DecodedString4(), 9, FontStyle.Regular);
 			SolidBrush brush = new SolidBrush(Color.Black);
-			for (char bb = firstChar; bb <= lastChar; bb++)
+			for (char ch = firstChar; ch <= lastChar; ch++)
 			{
 				g.DrawString(
-					new String(bb, 1),
+					new String(ch, 1),
 					font,
 					brush,
-					aa,
+					x,
 					0);
-				aa += CharWidth;
+				x += CharWidth;
 			}
 			brush.Dispose();
 			font.Dispose();
@@ -51,8 +51,8 @@ namespace App
 			// atlas range land outside it.
 			int adjustment = (ch - 32) * CharWidth;
 			sp.Draw2D(this.atlasTexture,
-			             new Rectangle(adjustment, 0, 13, 16),
-			             new SizeF(13f, 16f),
+			             new Rectangle(adjustment, 0, CharWidth, CharHeight),
+			             new SizeF(CharWidth, CharHeight),
 			             new PointF(x, y),
 			             Color.White);
 		}

@@ -263,8 +263,8 @@ namespace App {
             foreach (var point in raw) {
                 // A previous X of -1 is read as "no point yet", so a real point at x = -1 is
                 // always kept, even if it repeats the point before it.
-                if (object.Equals(previous.X, -1) == false) {
-                    if (object.Equals(point.X, previous.X) == false || object.Equals(point.Y, previous.Y) == false) {
+                if (previous.X != -1) {
+                    if (point.X != previous.X || point.Y != previous.Y) {
                         result.AddFirst(point);
                     }
                 } else {
@@ -292,7 +292,7 @@ namespace App {
             double sine = System.Math.Sin(angle);
             for (int x = low; x <= high; x++) {
                 int rotatedX, rotatedY;
-                RotatePoint(out rotatedX, out rotatedY, x, origin.Y, (double)origin.X, (double)origin.Y, cosine, sine);
+                RotatePoint(out rotatedX, out rotatedY, x, origin.Y, origin.X, origin.Y, cosine, sine);
                 if (MainForm.IsInsideCanvas(rotatedX, rotatedY)) {
                     Point3D top;
                     top.X = rotatedX;
@@ -301,7 +301,7 @@ namespace App {
                     points.AddLast(top);
                 }
 
-                RotatePoint(out rotatedX, out rotatedY, x, corner.Y, (double)origin.X, (double)origin.Y, cosine, sine);
+                RotatePoint(out rotatedX, out rotatedY, x, corner.Y, origin.X, origin.Y, cosine, sine);
                 if (MainForm.IsInsideCanvas(rotatedX, rotatedY)) {
                     Point3D bottom;
                     bottom.X = rotatedX;
@@ -317,7 +317,7 @@ namespace App {
             // the list.
             for (int y = low; y <= high; y++) {
                 int rotatedX, rotatedY;
-                RotatePoint(out rotatedX, out rotatedY, origin.X, y, (double)origin.X, (double)origin.Y, cosine, sine);
+                RotatePoint(out rotatedX, out rotatedY, origin.X, y, origin.X, origin.Y, cosine, sine);
                 if (MainForm.IsInsideCanvas(rotatedX, rotatedY)) {
                     Point3D left;
                     left.X = rotatedX;
@@ -326,7 +326,7 @@ namespace App {
                     points.AddLast(left);
                 }
 
-                RotatePoint(out rotatedX, out rotatedY, corner.X, y, (double)origin.X, (double)origin.Y, cosine, sine);
+                RotatePoint(out rotatedX, out rotatedY, corner.X, y, origin.X, origin.Y, cosine, sine);
                 if (MainForm.IsInsideCanvas(rotatedX, rotatedY)) {
                     Point3D right;
                     right.X = rotatedX;
@@ -362,10 +362,10 @@ namespace App {
             // The step is (pi/2)/(2r), which gives about 4r samples per quarter turn and 16r
             // around the full ellipse. For r = 10 that is 160 samples. That is dense enough to
             // avoid gaps, and it allows duplicate points.
-            double increment = 1.5707963267948966 / (2 * radius);
+            double increment = System.Math.PI / 2 / (2 * radius);
             double cosine = System.Math.Cos(angle);
             double sine = System.Math.Sin(angle);
-            for (double theta = 0d; theta < 6.283185307179586; theta += increment) {
+            for (double theta = 0d; theta < 2 * System.Math.PI; theta += increment) {
                 // Sine drives X and cosine drives Y, so theta = 0 starts at the bottom or top of
                 // the ellipse, at center.Y + radiusY.
                 int offsetX = (int)(System.Math.Sin(theta) * radiusX);
@@ -373,7 +373,7 @@ namespace App {
                 int pointX = center.X + offsetX;
                 int pointY = center.Y + offsetY;
                 int rotatedX, rotatedY;
-                RotatePoint(out rotatedX, out rotatedY, pointX, pointY, (double)center.X, (double)center.Y, cosine, sine);
+                RotatePoint(out rotatedX, out rotatedY, pointX, pointY, center.X, center.Y, cosine, sine);
                 if (MainForm.IsInsideCanvas(rotatedX, rotatedY)) {
                     Point3D point;
                     point.X = rotatedX;

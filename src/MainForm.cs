@@ -943,7 +943,7 @@ namespace App
 		private void ShowColorInfo(Color color)
 		{
 			double hue, saturation, value;
-			palette.RgbToHsv((double)color.R, (double)color.G, (double)color.B, out hue, out saturation, out value);
+			palette.RgbToHsv(color.R, color.G, color.B, out hue, out saturation, out value);
 			colorLabel.Text = string.Concat(new object[] {
 				StringTable.DecodedString15(), color.R,
 				StringTable.DecodedString17(), color.G,
@@ -991,7 +991,7 @@ namespace App
 		private int Darker(Color color)
 		{
 			double hue, saturation, value;
-			palette.RgbToHsv((double)color.R, (double)color.G, (double)color.B, out hue, out saturation, out value);
+			palette.RgbToHsv(color.R, color.G, color.B, out hue, out saturation, out value);
 			// Value is on a 0 to 100 scale and moves by 2 per step. The original alpha replaces
 			// whatever alpha the conversion returns.
 			value -= 2d;
@@ -1007,7 +1007,7 @@ namespace App
 		private int Lighter(Color color)
 		{
 			double hue, saturation, value;
-			palette.RgbToHsv((double)color.R, (double)color.G, (double)color.B, out hue, out saturation, out value);
+			palette.RgbToHsv(color.R, color.G, color.B, out hue, out saturation, out value);
 			value += 2d;
 			if (value > 100d) {
 				value = 100d;
@@ -1035,7 +1035,7 @@ namespace App
 			if (alpha > 255) {
 				alpha = 255;
 			}
-			color = Color.FromArgb(alpha, (int)color.R, (int)color.G, (int)color.B);
+			color = Color.FromArgb(alpha, color.R, color.G, color.B);
 			palette.SetCustomColor(color.ToArgb());
 			ShowColorInfo(color);
 		}
@@ -1048,7 +1048,7 @@ namespace App
 			if (alpha < 0) {
 				alpha = 0;
 			}
-			color = Color.FromArgb(alpha, (int)color.R, (int)color.G, (int)color.B);
+			color = Color.FromArgb(alpha, color.R, color.G, color.B);
 			palette.SetCustomColor(color.ToArgb());
 			ShowColorInfo(color);
 		}

@@ -4,24 +4,24 @@ using System.Collections.Generic;
 namespace App
 {
 /// <summary>
-/// Precomputed sine samples over [0, amount], taken every intervals step.
+/// Precomputed sine samples over [0, period], taken every step.
 /// </summary>
 class SineTable
 {
     public List<double> Values;
-    private double amount;
-    public SineTable(double intervals) : this(intervals, 2 * Math.PI) { }
-    public SineTable(double intervals, double _amount){
-        amount = _amount;
-        BuildTable(intervals);
+    private double period;
+    public SineTable(double step) : this(step, 2 * Math.PI) { }
+    public SineTable(double step, double period){
+        this.period = period;
+        BuildTable(step);
     }
-    public void BuildTable(double intervals)
+    public void BuildTable(double step)
     {
-        int size = (int)Math.Ceiling(amount / intervals);
+        int size = (int)Math.Ceiling(period / step);
         Values = new List<double>(size);
-        // The loop includes amount itself when it is reached exactly, so the table holds one more
+        // The loop includes period itself when it is reached exactly, so the table holds one more
         // sample than size suggests.
-        for (double i = 0; i <= amount; i += intervals)
+        for (double i = 0; i <= period; i += step)
         {
             Values.Add(Math.Sin(i));
         }
@@ -29,25 +29,25 @@ class SineTable
     }
     /// <summary>
     /// Input must be non-negative. Whole periods are taken off first, so an input of exactly
-    /// amount looks up the start of the table.
+    /// period looks up the start of the table.
     /// </summary>
     public double Lookup(double number)
     {
-        while (number >= amount)
-            number -= amount;
+        while (number >= period)
+            number -= period;
         int position;
         if (number == 0)
             position = 0;
         else
-            position = (int)((Values.Count * number) / (amount));
+            position = (int)((Values.Count * number) / (period));
         return Values[position];
     }
     public double LookupCosine(double number)
     {
         // Uses cos(x) = sin(x + pi/2), wrapped once.
         number = number + Math.PI / 2;
-        if (number >= amount)
-            number -= amount;
+        if (number >= period)
+            number -= period;
         return Lookup(number);
     }
 }

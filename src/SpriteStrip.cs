@@ -101,7 +101,7 @@ namespace App {
         /// released before they are replaced.
         /// </summary>
         public void BuildBorderTextures(System.Drawing.Color fill) {
-            if (object.Equals(this.borderTexture, (Microsoft.DirectX.Direct3D.Texture)null) == false) {
+            if (this.borderTexture != null) {
                 this.borderTexture.Dispose();
                 System.GC.Collect();
             }
@@ -115,7 +115,7 @@ namespace App {
             ImageOps.UnlockBitmap(border, borderData);
             this.borderTexture = new Microsoft.DirectX.Direct3D.Texture(this.GraphicsDevice, border, Microsoft.DirectX.Direct3D.Usage.None, Microsoft.DirectX.Direct3D.Pool.Managed);
             border.Dispose();
-            if (object.Equals(this.selectedBorderTexture, (Microsoft.DirectX.Direct3D.Texture)null) == false) {
+            if (this.selectedBorderTexture != null) {
                 this.selectedBorderTexture.Dispose();
                 System.GC.Collect();
             }
@@ -189,7 +189,7 @@ namespace App {
 
             // If the frame numbered 1 sits at the front, the marker moves to its successor before
             // rotation, so it does not point at a node that then becomes last and gets removed.
-            if (object.Equals(this.StartFrame, bitmaps.First)) {
+            if (this.StartFrame == bitmaps.First) {
                 this.StartFrame = bitmaps.First.Next;
                 this.StartTexture = textures.First.Next;
             }

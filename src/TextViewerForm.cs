@@ -27,7 +27,7 @@ namespace App
         /// </summary>
         /// <param name="sender">Not used</param>
         /// <param name="e">Not used</param>
-        private void Form4_Load(object sender, EventArgs e)
+        private void TextViewerForm_Load(object sender, EventArgs e)
         {
             // Setting Text here raises TextChanged, so the viewer opens already scrolled to the
             // end.
@@ -93,7 +93,7 @@ namespace App
             MinimizeBox = false;
             Name = StringTable.DecodedString290();
             Text = StringTable.DecodedString291();
-            Load += new EventHandler(Form4_Load);
+            Load += new EventHandler(TextViewerForm_Load);
             ResumeLayout(false);
             PerformLayout();
         }

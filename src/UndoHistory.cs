@@ -33,13 +33,13 @@ namespace App
 			while ( steps.Count >= capacity && spans.Count > 1 )
 			{
 				Span oldest = spans.First.Value;
-				LinkedListNode< Step > Item = steps.First;
+				LinkedListNode< Step > node = steps.First;
 				// Drops every step up to the oldest group's end, and the end itself unless the next
 				// group starts on it; a group never closed by EndGroup has a null End, so this walk
 				// would run past the last step.
-				while ( Item.Value != oldest.End )
+				while ( node.Value != oldest.End )
 				{
-					Item = Item.Next;
+					node = node.Next;
 					steps.RemoveFirst();
 				}
 				if ( spans.First.Next.Value.Start != oldest.End ) steps.RemoveFirst();
@@ -56,15 +56,15 @@ namespace App
 			z = -1;
 			if ( steps.First == null ) return false;
 
-			Step Sampling = steps.Last.Value;
+			Step top = steps.Last.Value;
 			steps.RemoveLast();
 			// A group whose start is taken is gone, and one whose end is taken now ends one step
 			// earlier, so every group's ends stay in the list.
-			while ( spans.Last != null && spans.Last.Value.Start == Sampling ) spans.RemoveLast();
-			if ( spans.Last != null && spans.Last.Value.End == Sampling ) spans.Last.Value.End = steps.Last.Value;
-			z = Sampling.Z;
-			x = Sampling.X;
-			y = Sampling.Y;
+			while ( spans.Last != null && spans.Last.Value.Start == top ) spans.RemoveLast();
+			if ( spans.Last != null && spans.Last.Value.End == top ) spans.Last.Value.End = steps.Last.Value;
+			z = top.Z;
+			x = top.X;
+			y = top.Y;
 
 			return true;
 		}	
@@ -89,45 +89,45 @@ namespace App
 		}
 
 		// 最後のグループを取り出す
-		public void TakeGroup( out LinkedList< Delta > Text, out LinkedList< int > values )
+		public void TakeGroup( out LinkedList< Delta > deltas, out LinkedList< int > values )
 		{
-			Text = new LinkedList< Delta >();
+			deltas = new LinkedList< Delta >();
 			values = new LinkedList< int >();
 			if ( spans.First == null ) return;
 
-			Span Stock = spans.Last.Value;
+			Span newest = spans.Last.Value;
 			spans.RemoveLast();			
 
-			LinkedListNode< Step > Item = steps.Last;
-			if ( Item == null ) return;
-			while ( Item != null )
+			LinkedListNode< Step > node = steps.Last;
+			if ( node == null ) return;
+			while ( node != null )
 			{
-				if ( Item.Value == Stock.Start ) break;
-				Item = Item.Previous;
+				if ( node.Value == newest.Start ) break;
+				node = node.Previous;
 			}
 			// The start step was trimmed away, so this group is dropped and the one before it is
 			// taken instead.
-			if ( Item == null )
+			if ( node == null )
 			{
-				TakeGroup( out Text, out values );
+				TakeGroup( out deltas, out values );
 				return;
 			}
 
 			// Collects from the group's start to the newest step, with the newest first in both
 			// lists, so undo runs in reverse order.
-			while ( Item != null )
+			while ( node != null )
 			{
-				Delta Name;
-				Name.X = Item.Value.X;
-				Name.Y = Item.Value.Y;
-				Text.AddFirst( Name );
-				values.AddFirst( Item.Value.Z );
-				Item = Item.Next;
+				Delta delta;
+				delta.X = node.Value.X;
+				delta.Y = node.Value.Y;
+				deltas.AddFirst( delta );
+				values.AddFirst( node.Value.Z );
+				node = node.Next;
 			}
 
 			int x, y, z;
 			// Pops one step per collected delta, which removes exactly the steps just returned.
-			foreach ( Delta delta in Text )
+			foreach ( Delta taken in deltas )
 			{
 				Pop( out x, out y, out z );
 			}
