@@ -1751,7 +1751,8 @@ namespace App
 					return;
 				}
 				if (IsInsideCanvas(x, y)) {
-					// Control with the middle button switches to the colour picker and also starts a pan.
+					// Control with the middle button switches to the colour picker and also starts a
+					// pan.
 					if (controlDown && e.Button == MouseButtons.Middle) {
 						modeMenu.SelectMode(ModeMenu.MenuMode.ColorPick);
 					}
